@@ -1,0 +1,29 @@
+using System.Diagnostics.CodeAnalysis;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+
+namespace Elrenex.Core.Json.Converter
+{
+	/// <summary>
+	/// Writes any engine object with the serializer's ordinary handling; reading only accepts a
+	/// JSON object.
+	/// </summary>
+	public class UnityObjectJsonConverter : JsonConverter<Object>
+	{
+		public override Object ReadJson(JsonReader reader, System.Type objectType, [AllowNull] Object existingValue, bool hasExistingValue,
+			JsonSerializer serializer)
+		{
+			var result = (serializer.Deserialize(reader) as JObject);
+			// Anything that is not a JSON object, such as null or a primitive, ends up as null.
+			var poll = result?.ToObject<Object>();
+			
+			if (poll == null)
+				return default;
+
+			return poll;
+		}
+
+		public override void WriteJson(JsonWriter writer, [AllowNull] Object value, JsonSerializer serializer) => serializer.Serialize(writer, value);
+	}
+}
