@@ -9,5 +9,7 @@ public enum DuplicationEnqueuePolicy
     None,
     Ignore,
     Reject,
-    Replace
+    Replace,
+    NoDuplicate,
+    RejectIfInProgressOrQueued = Reject
 }
