@@ -13,6 +13,7 @@ public static class Program
     {
         ["jobs"] = JobsExample.Run,
         ["async"] = AsyncExample.Run,
+        ["download"] = Elrenex.Core.Download.TestDownload.RunAllTests,
     };
 
     public static async Task<int> Main(string[] args)

@@ -108,7 +108,10 @@ public abstract class BaseHttpFileDownloadClient : IDownloadClient<FileDownloadR
 
             // The string overload rejects an empty or whitespace SaveLocation before any request
             // is made.
-            await MakeDownload(request.Url, request.SaveLocation).StartAsync(cancellationToken);
+            var operation = MakeDownload(request.Url, request.SaveLocation);
+            if (progress != null)
+                operation.DownloadProgressChanged += progress.Report;
+            await operation.StartAsync(cancellationToken);
 
             _logger.LogInformation("Download completed successfully for URL: {Url}", request.Url);
             return saveLocation;

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 
 using Elrenex.Core.Download.Exceptions;
-using Elrenex.Core.Download.Options;
 using Elrenex.Core.Download.Request;
 using Elrenex.Core.Jobs;
 

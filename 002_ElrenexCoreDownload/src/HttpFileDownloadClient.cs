@@ -131,7 +131,10 @@ public class HttpFileDownloadClient : IDisposable, IDownloadClient<FileDownloadR
             
             // No options are passed, so MakeDownload falls back to a default Options and its
             // default SegmentCount decides single or segmented.
-            await MakeDownload(request.Url, request.SaveLocation).StartAsync(cancellationToken);
+            var operation = MakeDownload(request.Url, request.SaveLocation);
+            if (progress != null)
+                operation.DownloadProgressChanged += progress.Report;
+            await operation.StartAsync(cancellationToken);
             
             _logger.LogInformation("Download completed successfully for URL: {Url}", request.Url);
             return saveLocation;

@@ -11,6 +11,7 @@ public class SegmentHttpFileDownloadClient : BaseHttpFileDownloadClient
 {
     private JobManager? _jobManager;
     private readonly object _metaFileLock = new();
+    private string? _sourceUrl;
 
     public SegmentHttpFileDownloadClient(HttpClient? httpClient = null, ILogger<SegmentHttpFileDownloadClient>? logger = null) : base(httpClient, logger)
     {
@@ -44,9 +45,9 @@ public class SegmentHttpFileDownloadClient : BaseHttpFileDownloadClient
 
         _logger?.LogInformation("Cancelling segment {SegmentIndex}. Reason: {Reason}", segmentIndex, reason ?? "No reason provided");
         
-        // The job ID is built from the segment index in the form segment_N.
-        var jobId = $"segment_{segmentIndex}";
-        _jobManager?.CancelJob(jobId);
+        // The job key is built as in StartMultiSegmentDownloadAsync, from the URL and the segment index.
+        var jobKey = Utils.GenerateSHA256Hash(_sourceUrl + segmentIndex.ToString());
+        _jobManager?.CancelJob(jobKey);
     }
 
     public override Operation MakeDownload(string sourceUrl, DownloadDestination destination, Options? options = null)
@@ -125,6 +126,7 @@ public class SegmentHttpFileDownloadClient : BaseHttpFileDownloadClient
         {
             _logger?.LogInformation("StartMultiSegmentDownloadAsync called with progress: {ProgressNotNull}", progress != null);
             
+            _sourceUrl = sourceUrl;
             // Reset total bytes downloaded counter for this operation
             Interlocked.Exchange(ref _totalBytesDownloaded, 0);
 

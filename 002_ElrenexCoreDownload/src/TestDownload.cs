@@ -22,14 +22,19 @@ namespace Elrenex.Core.Download
         /// </summary>
         private static readonly string TestDirectory = Path.Combine(Path.GetTempPath(), "ElrenexDownloadTests");
         /// <summary>
+        /// Base of the test URLs; the environment variable DOWNLOAD_TEST_SERVER points it at another
+        /// server, such as the loopback stand-in.
+        /// </summary>
+        private static readonly string TestServer = Environment.GetEnvironmentVariable("DOWNLOAD_TEST_SERVER") ?? "https://httpbin.org";
+        /// <summary>
         /// Returns 1024 bytes, so a complete download should report a file size of 1024.
         /// </summary>
-        private static readonly string TestUrl = "https://httpbin.org/bytes/1024"; // 1KB test file
+        private static readonly string TestUrl = TestServer + "/bytes/1024"; // 1KB test file
         /// <summary>
         /// Returns 1048576 bytes, large enough for segmenting, throttling and cancelling partway to
         /// have an effect.
         /// </summary>
-        private static readonly string LargeTestUrl = "https://httpbin.org/bytes/1048576"; // 1MB test file
+        private static readonly string LargeTestUrl = TestServer + "/bytes/1048576"; // 1MB test file
 
         /// <summary>
         /// Downloads the small file with default options, then the large file with 4 segments while

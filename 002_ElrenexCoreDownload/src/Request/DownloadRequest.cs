@@ -1,0 +1,9 @@
+namespace Elrenex.Core.Download.Request;
+
+/// <summary>
+/// Base of the concrete request types.
+/// </summary>
+public abstract class DownloadRequest : IDownloadRequest
+{
+    public abstract string GetRequestKey();
+}
