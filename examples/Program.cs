@@ -13,6 +13,7 @@ public static class Program
     {
         ["jobs"] = JobsExample.Run,
         ["async"] = AsyncExample.Run,
+        ["auth"] = AuthExample.Run,
         ["download"] = Elrenex.Core.Download.TestDownload.RunAllTests,
     };
 
