@@ -14,6 +14,8 @@ public static class Program
         ["jobs"] = JobsExample.Run,
         ["async"] = AsyncExample.Run,
         ["auth"] = AuthExample.Run,
+        ["json"] = JsonExample.Run,
+        ["coreutils"] = CoreUtilsExample.Run,
         ["download"] = Elrenex.Core.Download.TestDownload.RunAllTests,
     };
 
