@@ -16,6 +16,8 @@ public static class Program
         ["auth"] = AuthExample.Run,
         ["json"] = JsonExample.Run,
         ["coreutils"] = CoreUtilsExample.Run,
+        ["addressable"] = AddressableExample.Run,
+        ["asyncoperations"] = AsyncOperationsExample.Run,
         ["download"] = Elrenex.Core.Download.TestDownload.RunAllTests,
     };
 

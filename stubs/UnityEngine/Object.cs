@@ -140,6 +140,19 @@ namespace UnityEngine
     {
     }
 
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class SerializeReference : Attribute
+    {
+    }
+
+    /// <summary>
+    /// A data asset outside any scene.
+    /// </summary>
+    public class ScriptableObject : Object
+    {
+        public static T CreateInstance<T>() where T : ScriptableObject => (T)Activator.CreateInstance(typeof(T), true)!;
+    }
+
     public class UnityException : Exception
     {
         public UnityException(string message) : base(message)
