@@ -18,6 +18,7 @@ public static class Program
         ["coreutils"] = CoreUtilsExample.Run,
         ["addressable"] = AddressableExample.Run,
         ["asyncoperations"] = AsyncOperationsExample.Run,
+        ["storage"] = StorageExample.Run,
         ["download"] = Elrenex.Core.Download.TestDownload.RunAllTests,
     };
 

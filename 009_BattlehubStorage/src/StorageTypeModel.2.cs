@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using ProtoBuf;
 using ProtoBuf.Meta;
+using Battlehub.Storage.Surrogates;
 
 namespace Battlehub.Storage
 {

@@ -17,7 +17,7 @@ namespace Battlehub.Storage
         /// writing anything and without throwing. This method adds no tag, length or header of its
         /// own; dest receives only what the chosen Write emits.
         /// </summary>
-        protected internal void Serialize(int key, object value, ProtoWriter dest) 
+        protected override void Serialize(int key, object value, ProtoWriter dest) 
         {
             // Each key names exactly one type, and each case body does nothing but cast and write.
             // Changing the type behind a number, or reusing a number, sends values to a different

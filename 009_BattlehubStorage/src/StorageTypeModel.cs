@@ -13,7 +13,7 @@ namespace Battlehub.Storage
         /// Layout: field 1 is IsNull, and field 2 repeats once per element. When obj is given,
         /// elements merge into it rather than replacing it.
         /// </summary>
-        private static Battlehub.Storage.SerializableArrayField<UnityEngine.Vector3Int, Guid> Read(Battlehub.Storage.SerializableArrayField<UnityEngine.Vector3Int, Guid> obj, global::ProtoBuf.ProtoReader reader)
+        private static Battlehub.Storage.Surrogates.SerializableArrayField<UnityEngine.Vector3Int, Guid> Read(Battlehub.Storage.Surrogates.SerializableArrayField<UnityEngine.Vector3Int, Guid> obj, global::ProtoBuf.ProtoReader reader)
         {
             int field;
             // ReadFieldHeader returns 0 at the end of the enclosing sub-message, which ends the
@@ -27,14 +27,14 @@ namespace Battlehub.Storage
                             // registering it with the reader through NoteObject, is repeated in
                             // every branch and after the loop. That way the method never returns
                             // null, even for an empty sub-message.
-                            if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.SerializableArrayField<UnityEngine.Vector3Int, Guid>(), reader);
+                            if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.Surrogates.SerializableArrayField<UnityEngine.Vector3Int, Guid>(), reader);
                             bool isNull = reader.ReadBoolean();
                             obj.IsNull = isNull;
                             continue;
                         }
                     case 2:
                         {
-                            if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.SerializableArrayField<UnityEngine.Vector3Int, Guid>(), reader);
+                            if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.Surrogates.SerializableArrayField<UnityEngine.Vector3Int, Guid>(), reader);
                             UnityEngine.Vector3Int[] array = obj.Array;
                             System.Collections.Generic.List<UnityEngine.Vector3Int> items = new System.Collections.Generic.List<UnityEngine.Vector3Int>();
                             // TryReadFieldHeader consumes the next header only when it carries
@@ -62,21 +62,21 @@ namespace Battlehub.Storage
                             continue;
                         }
                     default:
-                        if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.SerializableArrayField<UnityEngine.Vector3Int, Guid>(), reader);
+                        if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.Surrogates.SerializableArrayField<UnityEngine.Vector3Int, Guid>(), reader);
                         // Unknown field numbers are skipped so data carrying extra fields still
                         // loads. The instance is still created first, as in the other branches.
                         reader.SkipField();
                         continue;
                 }
             // An empty sub-message still yields a new instance with default members.
-            if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.SerializableArrayField<UnityEngine.Vector3Int, Guid>(), reader);
+            if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.Surrogates.SerializableArrayField<UnityEngine.Vector3Int, Guid>(), reader);
             return obj;
         }
-        private static void Write(Battlehub.Storage.SerializableListField<UnityEngine.Vector3Int, Guid> obj, global::ProtoBuf.ProtoWriter writer)
+        private static void Write(Battlehub.Storage.Surrogates.SerializableListField<UnityEngine.Vector3Int, Guid> obj, global::ProtoBuf.ProtoWriter writer)
         {
             // Only the members declared on this exact type are written, so a derived instance
             // would lose its own data. ThrowUnexpectedSubtype rejects it instead.
-            if (obj.GetType() != typeof(Battlehub.Storage.SerializableListField<UnityEngine.Vector3Int, Guid>)) TypeModel.ThrowUnexpectedSubtype(typeof(Battlehub.Storage.SerializableListField<UnityEngine.Vector3Int, Guid>), obj.GetType());
+            if (obj.GetType() != typeof(Battlehub.Storage.Surrogates.SerializableListField<UnityEngine.Vector3Int, Guid>)) TypeModel.ThrowUnexpectedSubtype(typeof(Battlehub.Storage.Surrogates.SerializableListField<UnityEngine.Vector3Int, Guid>), obj.GetType());
             bool isNull = obj.IsNull;
             // Field 1 is written only when IsNull is true. On read, an absent field leaves IsNull
             // at its prior value, which is the default on a new instance.
@@ -105,7 +105,7 @@ namespace Battlehub.Storage
         /// <summary>
         /// Same layout as the array reader, with field 1 IsNull and field 2 repeated per element.
         /// </summary>
-        private static Battlehub.Storage.SerializableListField<UnityEngine.Vector3Int, Guid> Read(Battlehub.Storage.SerializableListField<UnityEngine.Vector3Int, Guid> obj, global::ProtoBuf.ProtoReader reader)
+        private static Battlehub.Storage.Surrogates.SerializableListField<UnityEngine.Vector3Int, Guid> Read(Battlehub.Storage.Surrogates.SerializableListField<UnityEngine.Vector3Int, Guid> obj, global::ProtoBuf.ProtoReader reader)
         {
             int field;
             while ((field = reader.ReadFieldHeader()) > 0)
@@ -113,7 +113,7 @@ namespace Battlehub.Storage
                 {
                     case 1:
                         {
-                            if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.SerializableListField<UnityEngine.Vector3Int, Guid>(), reader);
+                            if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.Surrogates.SerializableListField<UnityEngine.Vector3Int, Guid>(), reader);
                             bool isNull = reader.ReadBoolean();
                             obj.IsNull = isNull;
                             continue;
@@ -121,7 +121,7 @@ namespace Battlehub.Storage
                     case 2:
                         {
 
-                            if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.SerializableListField<UnityEngine.Vector3Int, Guid>(), reader);
+                            if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.Surrogates.SerializableListField<UnityEngine.Vector3Int, Guid>(), reader);
                             // The existing List is appended to, not replaced, so items already
                             // held come before the ones read here.
                             var existing = obj.List;
@@ -139,20 +139,20 @@ namespace Battlehub.Storage
                             continue;
                         }
                     default:
-                        if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.SerializableListField<UnityEngine.Vector3Int, Guid>(), reader);
+                        if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.Surrogates.SerializableListField<UnityEngine.Vector3Int, Guid>(), reader);
                         reader.SkipField();
                         continue;
                 }
-            if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.SerializableListField<UnityEngine.Vector3Int, Guid>(), reader);
+            if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.Surrogates.SerializableListField<UnityEngine.Vector3Int, Guid>(), reader);
             return obj;
         }
         /// <summary>
         /// Field 1 is written unconditionally, so the value round-trips even when it equals the
         /// default vector.
         /// </summary>
-        private static void Write(Battlehub.Storage.SerializableField<UnityEngine.Vector3, Guid> obj, global::ProtoBuf.ProtoWriter writer)
+        private static void Write(Battlehub.Storage.Surrogates.SerializableField<UnityEngine.Vector3, Guid> obj, global::ProtoBuf.ProtoWriter writer)
         {
-            if (obj.GetType() != typeof(Battlehub.Storage.SerializableField<UnityEngine.Vector3, Guid>)) TypeModel.ThrowUnexpectedSubtype(typeof(Battlehub.Storage.SerializableField<UnityEngine.Vector3, Guid>), obj.GetType());
+            if (obj.GetType() != typeof(Battlehub.Storage.Surrogates.SerializableField<UnityEngine.Vector3, Guid>)) TypeModel.ThrowUnexpectedSubtype(typeof(Battlehub.Storage.Surrogates.SerializableField<UnityEngine.Vector3, Guid>), obj.GetType());
             UnityEngine.Vector3 value = obj.value;
             // WireType.String marks the vector as a length-delimited sub-message.
             global::ProtoBuf.ProtoWriter.WriteFieldHeader(1, global::ProtoBuf.WireType.String, writer);
@@ -160,7 +160,7 @@ namespace Battlehub.Storage
             Write(value, writer);
             global::ProtoBuf.ProtoWriter.EndSubItem(token, writer);
         }
-        private static Battlehub.Storage.SerializableField<UnityEngine.Vector3, Guid> Read(Battlehub.Storage.SerializableField<UnityEngine.Vector3, Guid> obj, global::ProtoBuf.ProtoReader reader)
+        private static Battlehub.Storage.Surrogates.SerializableField<UnityEngine.Vector3, Guid> Read(Battlehub.Storage.Surrogates.SerializableField<UnityEngine.Vector3, Guid> obj, global::ProtoBuf.ProtoReader reader)
         {
             int field;
             while ((field = reader.ReadFieldHeader()) > 0)
@@ -168,7 +168,7 @@ namespace Battlehub.Storage
                 {
                     case 1:
                         {
-                            if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.SerializableField<UnityEngine.Vector3, Guid>(), reader);
+                            if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.Surrogates.SerializableField<UnityEngine.Vector3, Guid>(), reader);
                             // The current value seeds the inner read, so components absent from
                             // the sub-message keep what obj.value already held.
                             UnityEngine.Vector3 current = obj.value;
@@ -179,20 +179,20 @@ namespace Battlehub.Storage
                             continue;
                         }
                     default:
-                        if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.SerializableField<UnityEngine.Vector3, Guid>(), reader);
+                        if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.Surrogates.SerializableField<UnityEngine.Vector3, Guid>(), reader);
                         reader.SkipField();
                         continue;
                 }
-            if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.SerializableField<UnityEngine.Vector3, Guid>(), reader);
+            if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.Surrogates.SerializableField<UnityEngine.Vector3, Guid>(), reader);
             return obj;
         }
         /// <summary>
         /// Same layout as the other array writers: optional IsNull in field 1, then one field 2
         /// sub-message per element.
         /// </summary>
-        private static void Write(Battlehub.Storage.SerializableArrayField<UnityEngine.Vector3, Guid> obj, global::ProtoBuf.ProtoWriter writer)
+        private static void Write(Battlehub.Storage.Surrogates.SerializableArrayField<UnityEngine.Vector3, Guid> obj, global::ProtoBuf.ProtoWriter writer)
         {
-            if (obj.GetType() != typeof(Battlehub.Storage.SerializableArrayField<UnityEngine.Vector3, Guid>)) TypeModel.ThrowUnexpectedSubtype(typeof(Battlehub.Storage.SerializableArrayField<UnityEngine.Vector3, Guid>), obj.GetType());
+            if (obj.GetType() != typeof(Battlehub.Storage.Surrogates.SerializableArrayField<UnityEngine.Vector3, Guid>)) TypeModel.ThrowUnexpectedSubtype(typeof(Battlehub.Storage.Surrogates.SerializableArrayField<UnityEngine.Vector3, Guid>), obj.GetType());
             bool isNull = obj.IsNull;
             if (isNull)
             {
@@ -214,7 +214,7 @@ namespace Battlehub.Storage
         /// <summary>
         /// Same layout and append rule as the Vector3Int array reader.
         /// </summary>
-        private static Battlehub.Storage.SerializableArrayField<UnityEngine.Vector3, Guid> Read(Battlehub.Storage.SerializableArrayField<UnityEngine.Vector3, Guid> obj, global::ProtoBuf.ProtoReader reader)
+        private static Battlehub.Storage.Surrogates.SerializableArrayField<UnityEngine.Vector3, Guid> Read(Battlehub.Storage.Surrogates.SerializableArrayField<UnityEngine.Vector3, Guid> obj, global::ProtoBuf.ProtoReader reader)
         {
             int field;
             while ((field = reader.ReadFieldHeader()) > 0)
@@ -222,14 +222,14 @@ namespace Battlehub.Storage
                 {
                     case 1:
                         {
-                            if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.SerializableArrayField<UnityEngine.Vector3, Guid>(), reader);
+                            if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.Surrogates.SerializableArrayField<UnityEngine.Vector3, Guid>(), reader);
                             bool isNull = reader.ReadBoolean();
                             obj.IsNull = isNull;
                             continue;
                         }
                     case 2:
                         {
-                            if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.SerializableArrayField<UnityEngine.Vector3, Guid>(), reader);
+                            if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.Surrogates.SerializableArrayField<UnityEngine.Vector3, Guid>(), reader);
                             UnityEngine.Vector3[] array = obj.Array;
                             System.Collections.Generic.List<UnityEngine.Vector3> items = new System.Collections.Generic.List<UnityEngine.Vector3>();
                             int fieldNumber = reader.FieldNumber;
@@ -247,19 +247,19 @@ namespace Battlehub.Storage
                             continue;
                         }
                     default:
-                        if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.SerializableArrayField<UnityEngine.Vector3, Guid>(), reader);
+                        if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.Surrogates.SerializableArrayField<UnityEngine.Vector3, Guid>(), reader);
                         reader.SkipField();
                         continue;
                 }
-            if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.SerializableArrayField<UnityEngine.Vector3, Guid>(), reader);
+            if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.Surrogates.SerializableArrayField<UnityEngine.Vector3, Guid>(), reader);
             return obj;
         }
         /// <summary>
         /// Same layout as the array writers, enumerating List in order.
         /// </summary>
-        private static void Write(Battlehub.Storage.SerializableListField<UnityEngine.Vector3, Guid> obj, global::ProtoBuf.ProtoWriter writer)
+        private static void Write(Battlehub.Storage.Surrogates.SerializableListField<UnityEngine.Vector3, Guid> obj, global::ProtoBuf.ProtoWriter writer)
         {
-            if (obj.GetType() != typeof(Battlehub.Storage.SerializableListField<UnityEngine.Vector3, Guid>)) TypeModel.ThrowUnexpectedSubtype(typeof(Battlehub.Storage.SerializableListField<UnityEngine.Vector3, Guid>), obj.GetType());
+            if (obj.GetType() != typeof(Battlehub.Storage.Surrogates.SerializableListField<UnityEngine.Vector3, Guid>)) TypeModel.ThrowUnexpectedSubtype(typeof(Battlehub.Storage.Surrogates.SerializableListField<UnityEngine.Vector3, Guid>), obj.GetType());
             bool isNull = obj.IsNull;
             if (isNull)
             {
@@ -279,7 +279,7 @@ namespace Battlehub.Storage
         /// <summary>
         /// Same layout and append rule as the Vector3Int list reader.
         /// </summary>
-        private static Battlehub.Storage.SerializableListField<UnityEngine.Vector3, Guid> Read(Battlehub.Storage.SerializableListField<UnityEngine.Vector3, Guid> obj, global::ProtoBuf.ProtoReader reader)
+        private static Battlehub.Storage.Surrogates.SerializableListField<UnityEngine.Vector3, Guid> Read(Battlehub.Storage.Surrogates.SerializableListField<UnityEngine.Vector3, Guid> obj, global::ProtoBuf.ProtoReader reader)
         {
             int field;
             while ((field = reader.ReadFieldHeader()) > 0)
@@ -287,7 +287,7 @@ namespace Battlehub.Storage
                 {
                     case 1:
                         {
-                            if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.SerializableListField<UnityEngine.Vector3, Guid>(), reader);
+                            if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.Surrogates.SerializableListField<UnityEngine.Vector3, Guid>(), reader);
                             bool isNull = reader.ReadBoolean();
                             obj.IsNull = isNull;
                             continue;
@@ -295,7 +295,7 @@ namespace Battlehub.Storage
                     case 2:
                         {
 
-                            if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.SerializableListField<UnityEngine.Vector3, Guid>(), reader);
+                            if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.Surrogates.SerializableListField<UnityEngine.Vector3, Guid>(), reader);
                             var existing = obj.List;
                             var list = existing == null ? new System.Collections.Generic.List<UnityEngine.Vector3>() : existing;
                             int fieldNumber = reader.FieldNumber;
@@ -309,19 +309,19 @@ namespace Battlehub.Storage
                             continue;
                         }
                     default:
-                        if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.SerializableListField<UnityEngine.Vector3, Guid>(), reader);
+                        if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.Surrogates.SerializableListField<UnityEngine.Vector3, Guid>(), reader);
                         reader.SkipField();
                         continue;
                 }
-            if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.SerializableListField<UnityEngine.Vector3, Guid>(), reader);
+            if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.Surrogates.SerializableListField<UnityEngine.Vector3, Guid>(), reader);
             return obj;
         }
         /// <summary>
         /// Field 1 is always written, so a zero vector still round-trips.
         /// </summary>
-        private static void Write(Battlehub.Storage.SerializableField<UnityEngine.Vector4, Guid> obj, global::ProtoBuf.ProtoWriter writer)
+        private static void Write(Battlehub.Storage.Surrogates.SerializableField<UnityEngine.Vector4, Guid> obj, global::ProtoBuf.ProtoWriter writer)
         {
-            if (obj.GetType() != typeof(Battlehub.Storage.SerializableField<UnityEngine.Vector4, Guid>)) TypeModel.ThrowUnexpectedSubtype(typeof(Battlehub.Storage.SerializableField<UnityEngine.Vector4, Guid>), obj.GetType());
+            if (obj.GetType() != typeof(Battlehub.Storage.Surrogates.SerializableField<UnityEngine.Vector4, Guid>)) TypeModel.ThrowUnexpectedSubtype(typeof(Battlehub.Storage.Surrogates.SerializableField<UnityEngine.Vector4, Guid>), obj.GetType());
             UnityEngine.Vector4 value = obj.value;
             global::ProtoBuf.ProtoWriter.WriteFieldHeader(1, global::ProtoBuf.WireType.String, writer);
             var token = global::ProtoBuf.ProtoWriter.StartSubItem(null, writer);
@@ -331,7 +331,7 @@ namespace Battlehub.Storage
         /// <summary>
         /// The current value seeds the read, so missing components keep their prior values.
         /// </summary>
-        private static Battlehub.Storage.SerializableField<UnityEngine.Vector4, Guid> Read(Battlehub.Storage.SerializableField<UnityEngine.Vector4, Guid> obj, global::ProtoBuf.ProtoReader reader)
+        private static Battlehub.Storage.Surrogates.SerializableField<UnityEngine.Vector4, Guid> Read(Battlehub.Storage.Surrogates.SerializableField<UnityEngine.Vector4, Guid> obj, global::ProtoBuf.ProtoReader reader)
         {
             int field;
             while ((field = reader.ReadFieldHeader()) > 0)
@@ -339,7 +339,7 @@ namespace Battlehub.Storage
                 {
                     case 1:
                         {
-                            if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.SerializableField<UnityEngine.Vector4, Guid>(), reader);
+                            if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.Surrogates.SerializableField<UnityEngine.Vector4, Guid>(), reader);
                             UnityEngine.Vector4 current = obj.value;
                             var token = global::ProtoBuf.ProtoReader.StartSubItem(reader);
                             UnityEngine.Vector4 value = Read(current, reader);
@@ -348,19 +348,19 @@ namespace Battlehub.Storage
                             continue;
                         }
                     default:
-                        if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.SerializableField<UnityEngine.Vector4, Guid>(), reader);
+                        if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.Surrogates.SerializableField<UnityEngine.Vector4, Guid>(), reader);
                         reader.SkipField();
                         continue;
                 }
-            if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.SerializableField<UnityEngine.Vector4, Guid>(), reader);
+            if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.Surrogates.SerializableField<UnityEngine.Vector4, Guid>(), reader);
             return obj;
         }
         /// <summary>
         /// Same layout as the other array writers.
         /// </summary>
-        private static void Write(Battlehub.Storage.SerializableArrayField<UnityEngine.Vector4, Guid> obj, global::ProtoBuf.ProtoWriter writer)
+        private static void Write(Battlehub.Storage.Surrogates.SerializableArrayField<UnityEngine.Vector4, Guid> obj, global::ProtoBuf.ProtoWriter writer)
         {
-            if (obj.GetType() != typeof(Battlehub.Storage.SerializableArrayField<UnityEngine.Vector4, Guid>)) TypeModel.ThrowUnexpectedSubtype(typeof(Battlehub.Storage.SerializableArrayField<UnityEngine.Vector4, Guid>), obj.GetType());
+            if (obj.GetType() != typeof(Battlehub.Storage.Surrogates.SerializableArrayField<UnityEngine.Vector4, Guid>)) TypeModel.ThrowUnexpectedSubtype(typeof(Battlehub.Storage.Surrogates.SerializableArrayField<UnityEngine.Vector4, Guid>), obj.GetType());
             bool isNull = obj.IsNull;
             if (isNull)
             {
@@ -380,7 +380,7 @@ namespace Battlehub.Storage
         /// <summary>
         /// Same layout and append rule as the Vector3Int array reader.
         /// </summary>
-        private static Battlehub.Storage.SerializableArrayField<UnityEngine.Vector4, Guid> Read(Battlehub.Storage.SerializableArrayField<UnityEngine.Vector4, Guid> obj, global::ProtoBuf.ProtoReader reader)
+        private static Battlehub.Storage.Surrogates.SerializableArrayField<UnityEngine.Vector4, Guid> Read(Battlehub.Storage.Surrogates.SerializableArrayField<UnityEngine.Vector4, Guid> obj, global::ProtoBuf.ProtoReader reader)
         {
             int field;
             while ((field = reader.ReadFieldHeader()) > 0)
@@ -388,14 +388,14 @@ namespace Battlehub.Storage
                 {
                     case 1:
                         {
-                            if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.SerializableArrayField<UnityEngine.Vector4, Guid>(), reader);
+                            if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.Surrogates.SerializableArrayField<UnityEngine.Vector4, Guid>(), reader);
                             bool isNull = reader.ReadBoolean();
                             obj.IsNull = isNull;
                             continue;
                         }
                     case 2:
                         {
-                            if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.SerializableArrayField<UnityEngine.Vector4, Guid>(), reader);
+                            if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.Surrogates.SerializableArrayField<UnityEngine.Vector4, Guid>(), reader);
                             UnityEngine.Vector4[] array = obj.Array;
                             System.Collections.Generic.List<UnityEngine.Vector4> items = new System.Collections.Generic.List<UnityEngine.Vector4>();
                             int fieldNumber = reader.FieldNumber;
@@ -413,19 +413,19 @@ namespace Battlehub.Storage
                             continue;
                         }
                     default:
-                        if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.SerializableArrayField<UnityEngine.Vector4, Guid>(), reader);
+                        if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.Surrogates.SerializableArrayField<UnityEngine.Vector4, Guid>(), reader);
                         reader.SkipField();
                         continue;
                 }
-            if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.SerializableArrayField<UnityEngine.Vector4, Guid>(), reader);
+            if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.Surrogates.SerializableArrayField<UnityEngine.Vector4, Guid>(), reader);
             return obj;
         }
         /// <summary>
         /// Same layout as the other list writers.
         /// </summary>
-        private static void Write(Battlehub.Storage.SerializableListField<UnityEngine.Vector4, Guid> obj, global::ProtoBuf.ProtoWriter writer)
+        private static void Write(Battlehub.Storage.Surrogates.SerializableListField<UnityEngine.Vector4, Guid> obj, global::ProtoBuf.ProtoWriter writer)
         {
-            if (obj.GetType() != typeof(Battlehub.Storage.SerializableListField<UnityEngine.Vector4, Guid>)) TypeModel.ThrowUnexpectedSubtype(typeof(Battlehub.Storage.SerializableListField<UnityEngine.Vector4, Guid>), obj.GetType());
+            if (obj.GetType() != typeof(Battlehub.Storage.Surrogates.SerializableListField<UnityEngine.Vector4, Guid>)) TypeModel.ThrowUnexpectedSubtype(typeof(Battlehub.Storage.Surrogates.SerializableListField<UnityEngine.Vector4, Guid>), obj.GetType());
             bool isNull = obj.IsNull;
             if (isNull)
             {
@@ -445,7 +445,7 @@ namespace Battlehub.Storage
         /// <summary>
         /// Same layout and append rule as the Vector3Int list reader.
         /// </summary>
-        private static Battlehub.Storage.SerializableListField<UnityEngine.Vector4, Guid> Read(Battlehub.Storage.SerializableListField<UnityEngine.Vector4, Guid> obj, global::ProtoBuf.ProtoReader reader)
+        private static Battlehub.Storage.Surrogates.SerializableListField<UnityEngine.Vector4, Guid> Read(Battlehub.Storage.Surrogates.SerializableListField<UnityEngine.Vector4, Guid> obj, global::ProtoBuf.ProtoReader reader)
         {
             int field;
             while ((field = reader.ReadFieldHeader()) > 0)
@@ -453,7 +453,7 @@ namespace Battlehub.Storage
                 {
                     case 1:
                         {
-                            if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.SerializableListField<UnityEngine.Vector4, Guid>(), reader);
+                            if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.Surrogates.SerializableListField<UnityEngine.Vector4, Guid>(), reader);
                             bool isNull = reader.ReadBoolean();
                             obj.IsNull = isNull;
                             continue;
@@ -461,7 +461,7 @@ namespace Battlehub.Storage
                     case 2:
                         {
 
-                            if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.SerializableListField<UnityEngine.Vector4, Guid>(), reader);
+                            if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.Surrogates.SerializableListField<UnityEngine.Vector4, Guid>(), reader);
                             var existing = obj.List;
                             var list = existing == null ? new System.Collections.Generic.List<UnityEngine.Vector4>() : existing;
                             int fieldNumber = reader.FieldNumber;
@@ -475,18 +475,18 @@ namespace Battlehub.Storage
                             continue;
                         }
                     default:
-                        if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.SerializableListField<UnityEngine.Vector4, Guid>(), reader);
+                        if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.Surrogates.SerializableListField<UnityEngine.Vector4, Guid>(), reader);
                         reader.SkipField();
                         continue;
                 }
-            if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.SerializableListField<UnityEngine.Vector4, Guid>(), reader);
+            if ((object)obj == null) global::ProtoBuf.ProtoReader.NoteObject(obj = new Battlehub.Storage.Surrogates.SerializableListField<UnityEngine.Vector4, Guid>(), reader);
             return obj;
         }
         /// <summary>
         /// The root is written only when present. IDToType follows as repeated field 2, one
         /// sub-message per entry, in the dictionary's enumeration order.
         /// </summary>
-        private static void Write(Battlehub.Storage.SerializableObjectRoot<Guid> obj, global::ProtoBuf.ProtoWriter writer)
+        private static void Write(Battlehub.Storage.Surrogates.SerializableObjectRoot<Guid> obj, global::ProtoBuf.ProtoWriter writer)
         {
             var root = obj.Object;
             if (root != null)
@@ -514,7 +514,7 @@ namespace Battlehub.Storage
         /// since fields 1 and 2 read obj.Object and obj.IDToType straight away. An empty stream
         /// returns obj exactly as passed.
         /// </summary>
-        private static Battlehub.Storage.SerializableObjectRoot<Guid> Read(Battlehub.Storage.SerializableObjectRoot<Guid> obj, global::ProtoBuf.ProtoReader reader)
+        private static Battlehub.Storage.Surrogates.SerializableObjectRoot<Guid> Read(Battlehub.Storage.Surrogates.SerializableObjectRoot<Guid> obj, global::ProtoBuf.ProtoReader reader)
         {
             int field;
             while ((field = reader.ReadFieldHeader()) > 0)
@@ -525,7 +525,7 @@ namespace Battlehub.Storage
                             global::ProtoBuf.SubItemToken token;
                             var current = obj.Object;
                             token = global::ProtoBuf.ProtoReader.StartSubItem(reader);
-                            Battlehub.Storage.SerializableObject<Guid> root = Read(current, reader);
+                            Battlehub.Storage.Surrogates.SerializableObject<Guid> root = Read(current, reader);
                             global::ProtoBuf.ProtoReader.EndSubItem(token, reader);
                             // A null result leaves the previous Object in place, so a read can
                             // replace the root but never clear it.

@@ -93,6 +93,20 @@ namespace UnityEngine
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2}, {2:F2})", x, y, z);
     }
 
+    public struct Vector3Int
+    {
+        public int x, y, z;
+
+        public Vector3Int(int x, int y, int z)
+        {
+            this.x = x;
+            this.y = y;
+            this.z = z;
+        }
+
+        public override string ToString() => $"({x}, {y}, {z})";
+    }
+
     public struct Vector4
     {
         public float x, y, z, w;
