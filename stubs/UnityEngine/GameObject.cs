@@ -153,8 +153,6 @@ namespace UnityEngine
             }
         }
 
-        public T GetComponent<T>() => gameObject.GetComponent<T>();
-
         internal void Attach(GameObject owner) => gameObject = owner;
 
         internal override void DestroyNow()
@@ -204,12 +202,7 @@ namespace UnityEngine
         }
     }
 
-    public class Behaviour : Component
-    {
-        public bool enabled { get; set; } = true;
-    }
-
-    public class MonoBehaviour : Behaviour
+    public class MonoBehaviour : Component
     {
         internal bool Awoken;
 
