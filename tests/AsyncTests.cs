@@ -54,5 +54,13 @@ public class AsyncTests
         await Task.Delay(50);
         Assert.Equal(9, state.State);
         Assert.False(state.IsLoading);
+
+        gate = new TaskCompletionSource<int>();
+        var again = state.ExecuteAsync();
+        Assert.Equal(1, state.State);
+        gate.SetResult(4);
+        await again;
+        Assert.Equal(2, runs);
+        Assert.Equal(4, state.State);
     }
 }

@@ -119,12 +119,18 @@ public sealed class DownloadTests : IDisposable
         jobManager.PauseJobProcessing();
         var byId = manager.Enqueue(new FileDownloadRequest(Url(10), Path.Combine(_dir, "a.bin")));
         var byKey = new FileDownloadRequest(Url(10), Path.Combine(_dir, "b.bin"));
-        manager.Enqueue(byKey);
+        var byKeyId = manager.Enqueue(byKey);
         Assert.True(manager.CancelDownload(byId));
         Assert.True(manager.CancelDownload(byKey.GetRequestKey()));
         Assert.Equal(JobStatus.Cancelled, manager.GetDownloadStatus(byId));
         Assert.Equal(JobStatus.Cancelled, manager.GetDownloadStatus(byKey.GetRequestKey()));
         Assert.False(manager.CancelDownload("never enqueued"));
+
+        jobManager.ResumeJobProcessing();
+        var again = manager.Enqueue(byKey);
+        Assert.NotEqual(byKeyId, again);
+        await manager.WaitAsync(again);
+        Assert.Equal(BytesServer.Content(10), File.ReadAllBytes(byKey.SaveLocation));
     }
 
     [Fact]

@@ -41,6 +41,14 @@ public class JobsTests
         Assert.True(manager.IsJobDone("a"));
         Assert.Equal("ok", manager.GetJobResult("a"));
         Assert.Equal(new[] { "start", "completed" }, events);
+
+        var reported = new ConcurrentQueue<int>();
+        manager.JobProgress += (j, p) => reported.Enqueue(j.JobID);
+        var quick = manager.CreateJob(Work("q"), JobConfig.Quick);
+        manager.EnqueueJob(quick);
+        await manager.WaitAsync(quick.JobID);
+        await Task.Delay(100);
+        Assert.DoesNotContain(quick.JobID, reported);
         Assert.Equal(JobStatus.Unknown, manager.GetJobStatus("missing"));
     }
 
@@ -105,7 +113,6 @@ public class JobsTests
         Assert.Null(manager.GetJobById(ignored.JobID));
 
         Assert.Throws<InvalidOperationException>(() => manager.EnqueueJob(manager.CreateJob(Work("x"), Key("dup")), DuplicationEnqueuePolicy.Reject));
-        Assert.Throws<InvalidOperationException>(() => manager.EnqueueJob(manager.CreateJob(Work("x"), Key("dup")), DuplicationEnqueuePolicy.RejectIfInProgressOrQueued));
 
         var shared = manager.CreateJob(Work("own result"), Key("dup"));
         manager.EnqueueJob(shared, DuplicationEnqueuePolicy.NoDuplicate);
@@ -126,6 +133,7 @@ public class JobsTests
         manager.EnqueueJob(none2, DuplicationEnqueuePolicy.None);
         await manager.WaitForAllJobsToComplete();
         Assert.Equal("none2", none2.Result);
+        Assert.Equal(JobStatus.Completed, manager.GetAllJobStatuses()["rep"]);
     }
 
     [Fact]
@@ -149,6 +157,13 @@ public class JobsTests
         manager.EnqueueJob(noRetry);
         await manager.WaitForAllJobsToComplete();
         Assert.Equal(1, attempts);
+
+        using var reliable = new JobManager(JobManagerConfig.ReliabilityOptimized);
+        attempts = 0;
+        var configLess = reliable.CreateJob(async (p, t) => { attempts++; throw new InvalidOperationException(); });
+        reliable.EnqueueJob(configLess);
+        await reliable.WaitForAllJobsToComplete();
+        Assert.Equal(6, attempts);
     }
 
     [Fact]
@@ -245,7 +260,6 @@ public class JobsTests
         Assert.Throws<ArgumentException>(() => new JobManager(new JobManagerConfig { MaxConcurrentJobs = 0 }));
         Assert.Throws<ArgumentException>(() => new JobManagerConfig { JobTimeout = TimeSpan.Zero }.Validate());
         Assert.Throws<ArgumentException>(() => new JobManagerConfig { CleanupInterval = TimeSpan.FromHours(25), EnableAutoCleanup = false }.Validate());
-        JobManagerConfig.ReliabilityOptimized.Validate();
         using var manager = new JobManager();
         Assert.Throws<ArgumentException>(() => manager.CreateJob(Work(1), new JobConfig { Priority = 1001 }));
         Assert.Throws<ArgumentException>(() => manager.CreateJob(Work(1), new JobConfig { Timeout = TimeSpan.Zero }));

@@ -41,6 +41,7 @@ public class JobManager : IJobManager, IDisposable
     private readonly Dictionary<int, JobStatus> _statuses = new();
     private readonly Dictionary<int, TaskCompletionSource<object?>> _completions = new();
     private readonly Dictionary<int, float> _runningProgress = new();
+    private readonly HashSet<int> _progressDisabled = new();
     private readonly Timer? _cleanupTimer;
     private int _maxConcurrentJobs;
     private int _batchJobs;
@@ -97,11 +98,11 @@ public class JobManager : IJobManager, IDisposable
     }
 
     /// <summary>
-    /// A job created without a JobConfig gets the manager's JobTimeout.
+    /// A job created without a JobConfig gets the manager's JobTimeout and MaxRetryAttempts.
     /// </summary>
     public Job CreateJob(Func<IProgress<float>, CancellationToken, Task<object>> jobTask)
     {
-        return CreateJob(jobTask, new JobConfig { Timeout = _config.JobTimeout });
+        return CreateJob(jobTask, new JobConfig { Timeout = _config.JobTimeout, MaxRetryAttempts = _config.MaxRetryAttempts });
     }
 
     /// <summary>
@@ -119,6 +120,7 @@ public class JobManager : IJobManager, IDisposable
         Job job = null!;
         job = new Job(Interlocked.Increment(ref _nextJobId), config, async (progress, cancellationToken) =>
         {
+            cancellationToken.ThrowIfCancellationRequested();
             for (var attempt = 0; ; attempt++)
             {
                 try
@@ -133,6 +135,8 @@ public class JobManager : IJobManager, IDisposable
                 }
             }
         });
+        if (!config.EnableProgressReporting)
+            lock (_lock) _progressDisabled.Add(job.JobID);
         return job;
     }
 
@@ -296,6 +300,7 @@ public class JobManager : IJobManager, IDisposable
         _jobsById.Remove(job.JobID);
         _statuses.Remove(job.JobID);
         _completions.Remove(job.JobID);
+        _progressDisabled.Remove(job.JobID);
         if (job.JobKey != null && _jobsByKey.TryGetValue(job.JobKey, out var byKey) && byKey == job)
             _jobsByKey.Remove(job.JobKey);
     }
@@ -322,9 +327,9 @@ public class JobManager : IJobManager, IDisposable
 
     private void OnJobProgress(Job job, float progress)
     {
-        if (!_config.EnableProgressReporting) return;
         lock (_lock)
         {
+            if (!_config.EnableProgressReporting || _progressDisabled.Contains(job.JobID)) return;
             if (_running.ContainsKey(job.JobID))
                 _runningProgress[job.JobID] = progress;
         }
@@ -436,7 +441,10 @@ public class JobManager : IJobManager, IDisposable
     {
         lock (_lock)
         {
-            return _jobsById.Values.ToDictionary(job => job.JobKey ?? job.JobID.ToString(), job => GetJobStatusById(job.JobID));
+            var statuses = new Dictionary<string, JobStatus>();
+            foreach (var job in _jobsById.Values.OrderBy(job => job.JobID))
+                statuses[job.JobKey ?? job.JobID.ToString()] = GetJobStatusById(job.JobID);
+            return statuses;
         }
     }
 
@@ -484,8 +492,9 @@ public class JobManager : IJobManager, IDisposable
     public bool CancelJob(string jobKey) => GetJob(jobKey) is Job job && CancelJobById(job.JobID);
 
     /// <summary>
-    /// A queued job leaves the queue as Cancelled at once; a running job is signalled and ends as
-    /// Cancelled when its task stops. Returns false for a job that is neither.
+    /// A queued job leaves the queue as Cancelled at once, its Error handlers run through Execute
+    /// with a cancelled token; a running job is signalled and ends as Cancelled when its task
+    /// stops. Returns false for a job that is neither.
     /// </summary>
     public bool CancelJobById(int jobId)
     {
@@ -496,6 +505,7 @@ public class JobManager : IJobManager, IDisposable
             {
                 var job = _queue[index];
                 _queue.RemoveAt(index);
+                _ = job.Execute(new CancellationToken(true));
                 Finish(job, JobStatus.Cancelled, null);
                 return true;
             }
