@@ -25,7 +25,7 @@ public static class AsyncOperationsExample
         catalog.Locate("Assets/Big.prefab", typeof(GameObject), out IList<IResourceLocation> locations);
 
         var reports = new List<float>();
-        var succeeded = await Addressables.DownloadDependenciesAsync(locations).AsTask(new Progress<float>(reports.Add));
+        var succeeded = await Addressables.DownloadDependenciesAsync(locations).AsTask(new Progress<float>(p => { lock (reports) reports.Add(p); }));
         await Task.Delay(50);
         Console.WriteLine($"Download awaited: succeeded {succeeded}, progress from {reports[0]:P0} to {reports[^1]:P0} through {reports.Distinct().Count()} distinct values");
 

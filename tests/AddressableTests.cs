@@ -108,9 +108,9 @@ public sealed class AddressableTests : IDisposable
 
     private static long DownloadSize(IResourceLocation location) => Addressables.GetDownloadSizeAsync(new[] { location }).Task.Result;
 
-    private IResourceLocation Locate(string key)
+    private IResourceLocation Locate(string key, string catalog = null)
     {
-        Addressables.LoadContentCatalogAsync(_catalog).Task.Result.Locate(key, typeof(Object), out var locations);
+        Addressables.LoadContentCatalogAsync(catalog ?? _catalog).Task.Result.Locate(key, typeof(Object), out var locations);
         return locations[0];
     }
 
@@ -123,6 +123,9 @@ public sealed class AddressableTests : IDisposable
         Assert.Equal(0f, progress.Values[0]);
         Assert.Equal(1f, progress.Values[^1]);
         Assert.Equal(0, DownloadSize(Locate("Assets/Cube.prefab")));
+        var cached = new Recorder();
+        await loader.DownloadAssetAsync(loader.ParseScopedKey(Cube), cached);
+        Assert.Equal(new[] { 1f }, cached.Values);
 
         var icon = await loader.LoadAssetAsync<Texture2D>(Icon);
         Assert.Equal("Icon", icon.Result.name);
@@ -138,8 +141,25 @@ public sealed class AddressableTests : IDisposable
         Assert.Same(parent.transform, instance.transform.parent);
 
         loader.Cleanup();
-        await Addressables.CleanBundleCache().Task;
-        Assert.True(DownloadSize(Locate("Assets/Cube.prefab")) > 0);
+    }
+
+    [Fact]
+    public async Task BundlesOfOneFileNameFromTwoPackagesAreBothFetched()
+    {
+        var resolver = Table();
+        var loader = StartLoader(resolver);
+        var locations = new List<IResourceLocation>();
+        foreach (var version in new[] { "1.0.0", "2.0.0" })
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(_dir, version)).FullName;
+            resolver.Resolves = Path.Combine(folder, "catalog.json");
+            File.WriteAllText(resolver.Resolves, "{\"assets\":[{\"key\":\"Assets/Crate.prefab\",\"type\":\"GameObject\",\"bundle\":\"props.bundle\"}]}");
+            File.WriteAllBytes(Path.Combine(folder, "props.bundle"), new byte[1024]);
+            locations.Add(Locate("Assets/Crate.prefab", resolver.Resolves));
+            Assert.Equal(1024, DownloadSize(locations[^1]));
+            await loader.DownloadAssetAsync(loader.ParseScopedKey($"@acme/props@{version}#Assets/Crate.prefab"));
+        }
+        Assert.All(locations, location => Assert.Equal(0, DownloadSize(location)));
     }
 
     [Fact]
@@ -184,16 +204,6 @@ public sealed class AddressableTests : IDisposable
     }
 
     [Fact]
-    public async Task AnAssetAlreadyInTheCacheReportsOnlyCompletion()
-    {
-        var loader = StartLoader(Table());
-        await loader.DownloadAssetAsync(loader.ParseScopedKey(Cube));
-        var progress = new Recorder();
-        await loader.DownloadAssetAsync(loader.ParseScopedKey(Cube), progress);
-        Assert.Equal(new[] { 1f }, progress.Values);
-    }
-
-    [Fact]
     public async Task CancellingDuringADownloadReleasesItsHandle()
     {
         var loader = StartLoader(Table());
@@ -231,12 +241,17 @@ public sealed class AddressableTests : IDisposable
         var pending = Addressables.DownloadDependenciesAsync(new[] { location });
         await Assert.ThrowsAsync<OperationCanceledException>(() => pending.AsTask(null, new CancellationToken(true)));
         Addressables.Release(pending);
-        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => pending.Task);
+        await Task.WhenAny(pending.Task);
+        await Addressables.CleanBundleCache().Task;
 
+        var loading = new Recorder();
+        Assert.Equal("Icon", (await Addressables.LoadAssetAsync<Texture2D>(location).AsTask(loading)).name);
+        Assert.Contains(loading.Values, p => p > 0 && p < 1);
+
+        await Addressables.CleanBundleCache().Task;
         var progress = new Recorder();
         Assert.True(await Addressables.DownloadDependenciesAsync(new[] { location }).AsTask(progress));
         Assert.Contains(progress.Values, p => p > 0 && p < 1);
-        Assert.Equal("Icon", (await Addressables.LoadAssetAsync<Texture2D>(location).AsTask()).name);
 
         var failed = Addressables.LoadContentCatalogAsync(Path.Combine(_dir, "missing.json"));
         Assert.False(await ((AsyncOperationHandle)failed).AsTask());

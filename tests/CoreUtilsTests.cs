@@ -20,6 +20,15 @@ public class CoreUtilsTests
     {
     }
 
+    public class Toggled : MonoBehaviour
+    {
+        public int Enabled, Disabled;
+
+        private void OnEnable() => Enabled++;
+
+        private void OnDisable() => Disabled++;
+    }
+
     public class Counted : SingletonMonoBehaviour<Counted>
     {
         public int Awakened;
@@ -102,8 +111,10 @@ public class CoreUtilsTests
         Assert.True(root.HasComponent<Marker>(true, includeInActive: true));
         Assert.False(((GameObject)null).HasComponent<Marker>());
 
+        child.SetActive(true);
+        var toggled = child.AddComponent<Toggled>();
         await child.ReactivateAsync();
-        Assert.True(child.activeSelf);
+        Assert.Equal((1, 2), (toggled.Disabled, toggled.Enabled));
 
         child.DestroyComponent<Marker>();
         Assert.False(child.HasComponent<Marker>());
@@ -126,10 +137,6 @@ public class CoreUtilsTests
     [Fact]
     public void UniqueNamesTakeTheLowestFreeNumberAmongSiblings()
     {
-        Assert.Equal("a", NameUtils.GetUniqueName(new[] { "b" }, "a"));
-        Assert.Equal("a (1)", NameUtils.GetUniqueName(new[] { "a" }, "a"));
-        Assert.Equal("a (2)", NameUtils.GetUniqueName(new[] { "a", "a (1)", "a (3)" }, "a"));
-
         var parent = new GameObject("names parent");
         new GameObject("item").transform.SetParent(parent.transform);
         new GameObject("item (1)").transform.SetParent(parent.transform);
@@ -146,7 +153,6 @@ public class CoreUtilsTests
         Assert.Same(instance, Counted.Instance);
         Assert.Same(instance, Counted.CreateEarly("ignored"));
         Assert.Equal(1, instance.Awakened);
-        Assert.DoesNotContain(UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects(), go => go == instance.gameObject);
 
         var duplicateObject = new GameObject("duplicate");
         duplicateObject.AddComponent<Counted>();

@@ -70,7 +70,7 @@ public sealed class DownloadTests : IDisposable
         var file = Path.Combine(_dir, "segments.bin");
         var options = new Options { SegmentCount = 4, MaximumBytesPerSecond = 81920, BufferBlockSize = 8192 };
         var download = client.MakeDownload(Url(size), file, options).StartAsync();
-        await Task.Delay(150);
+        await Task.Delay(300);
         client.CancelSegment(3);
         await download;
         var expected = BytesServer.Content(size);

@@ -2,14 +2,17 @@
 // making, at a file path or URL:
 //   {"assets":[{"key":"Assets/Cube.prefab","type":"GameObject","bundle":"cube.bundle"}]}
 // Each bundle file sits beside its catalog. A bundle not yet in the local cache folder
-// (Application.persistentDataPath/AddressablesCache) counts toward the download size and is copied
-// in by DownloadDependenciesAsync, with progress. Loaded and instantiated assets are engine
+// (Application.persistentDataPath/AddressablesCache, where a bundle is known by its source) counts
+// toward the download size and is copied in by DownloadDependenciesAsync, or by a load that needs
+// it, with progress. Loaded and instantiated assets are engine
 // stand-in objects of the asked type, named after the key. Not the package itself.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Security.Cryptography;
+using System.Text;
 using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
@@ -66,7 +69,8 @@ namespace UnityEngine.AddressableAssets
 
         private static string CacheFolder => Path.Combine(Application.persistentDataPath, "AddressablesCache");
 
-        private static string CachedPath(IResourceLocation location) => Path.Combine(CacheFolder, Path.GetFileName(location.InternalId));
+        private static string CachedPath(IResourceLocation location) =>
+            Path.Combine(CacheFolder, Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(location.InternalId))) + Path.GetExtension(location.InternalId));
 
         private static AsyncOperationHandle<T> Run<T>(Func<OperationState, Task<T>> work)
         {
@@ -172,7 +176,10 @@ namespace UnityEngine.AddressableAssets
         private static async Task<Object> Load(IResourceLocation location, Type type, OperationState state)
         {
             if (!File.Exists(CachedPath(location)))
+            {
+                Interlocked.Add(ref state.TotalBytes, await SizeOf(location.InternalId));
                 await Download(location, state);
+            }
             var assetType = type.IsAssignableFrom(location.ResourceType) ? location.ResourceType : type;
             var name = Path.GetFileNameWithoutExtension(location.PrimaryKey);
             if (assetType == typeof(GameObject))
@@ -191,7 +198,6 @@ namespace UnityEngine.AddressableAssets
             {
                 var prefab = (GameObject)await Load(location, typeof(GameObject), state);
                 var instance = Object.Instantiate(prefab, parent);
-                instance.name = prefab.name + "(Clone)";
                 Object.DestroyImmediate(prefab);
                 return instance;
             });

@@ -1,6 +1,7 @@
 // Stand-in for the engine's GameObject, Component, Transform and MonoBehaviour: the object
-// hierarchy, component lookup, activation and the behaviour messages the parts rely on (Awake then
-// Start when an active object gets the behaviour or is activated, OnDestroy, OnApplicationQuit).
+// hierarchy, component lookup, activation and the behaviour messages the parts rely on (Awake, OnEnable
+// then Start when an active object gets the behaviour or is activated, OnDisable when it is
+// deactivated, OnDestroy, OnApplicationQuit).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -92,21 +93,29 @@ namespace UnityEngine
         {
             var wasActive = activeInHierarchy;
             activeSelf = value;
-            if (!wasActive && activeInHierarchy)
-                WakeAll();
+            if (wasActive != activeInHierarchy)
+                SendActivation(activeInHierarchy);
         }
 
-        private void WakeAll()
+        private void SendActivation(bool active)
         {
             foreach (var behaviour in _components.OfType<MonoBehaviour>().ToList())
-                behaviour.Wake();
+            {
+                if (active)
+                    behaviour.Wake();
+                else
+                    behaviour.SendEngineMessage("OnDisable");
+            }
             foreach (var child in transform.Children.Where(c => c.gameObject.activeSelf).ToList())
-                child.gameObject.WakeAll();
+                child.gameObject.SendActivation(active);
         }
 
-        internal GameObject Clone(Transform? parent)
+        /// <summary>
+        /// Only the top clone is named "(Clone)", as the engine does.
+        /// </summary>
+        internal GameObject Clone(Transform? parent, string suffix = "(Clone)")
         {
-            var clone = new GameObject(name + (parent == null && transform.parent == null ? "(Clone)" : "")) { activeSelf = activeSelf, hideFlags = hideFlags };
+            var clone = new GameObject(name + suffix) { activeSelf = activeSelf, hideFlags = hideFlags };
             clone.transform.localPosition = transform.localPosition;
             clone.transform.localRotation = transform.localRotation;
             clone.transform.localScale = transform.localScale;
@@ -119,7 +128,7 @@ namespace UnityEngine
                 clone.Add(copy);
             }
             foreach (var child in transform.Children.ToList())
-                child.gameObject.Clone(clone.transform);
+                child.gameObject.Clone(clone.transform, "");
             return clone;
         }
 
@@ -206,13 +215,18 @@ namespace UnityEngine
     {
         internal bool Awoken;
 
+        /// <summary>
+        /// Awake and Start run once; OnEnable runs on every activation.
+        /// </summary>
         internal void Wake()
         {
-            if (Awoken)
-                return;
+            var first = !Awoken;
             Awoken = true;
-            SendEngineMessage("Awake");
+            if (first)
+                SendEngineMessage("Awake");
             if (this)
+                SendEngineMessage("OnEnable");
+            if (first && this)
                 SendEngineMessage("Start");
         }
 
