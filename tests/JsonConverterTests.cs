@@ -39,7 +39,7 @@ public class JsonConverterTests
     }
 
     [Fact]
-    public void TransformWritesLocalPositionAndScaleButWorldRotation()
+    public void TransformRoundTripsItsLocalValuesIntoALiveTransform()
     {
         var parent = new GameObject("rotated parent");
         parent.transform.localRotation = new Quaternion(0f, 1f, 0f, 0f);
@@ -50,10 +50,12 @@ public class JsonConverterTests
         child.transform.localRotation = new Quaternion(1f, 0f, 0f, 0f);
 
         var read = RoundTrip(child.transform, new TransformJsonConverter(), out var json);
-        Assert.Equal("{\"position\":[1.0,2.0,3.0],\"scale\":[4.0,5.0,6.0],\"rotation\":[0.0,0.0,-1.0,0.0]}", json);
+        Assert.Equal("{\"position\":[1.0,2.0,3.0],\"scale\":[4.0,5.0,6.0],\"rotation\":[1.0,0.0,0.0,0.0]}", json);
+        Assert.True(read);
         Assert.Equal(new Vector3(1, 2, 3), read.localPosition);
-        Assert.Equal(new Vector4(0, 0, -1, 0), new Vector4(read.localRotation.x, read.localRotation.y, read.localRotation.z, read.localRotation.w));
+        Assert.Equal(new Vector4(1, 0, 0, 0), new Vector4(read.localRotation.x, read.localRotation.y, read.localRotation.z, read.localRotation.w));
         Object.Destroy(parent);
+        Object.Destroy(read.gameObject);
     }
 
     private class Holder
@@ -69,5 +71,6 @@ public class JsonConverterTests
         Assert.Contains("\"name\":\"icon\"", json);
         Assert.Equal("icon", JsonConvert.DeserializeObject<Holder>(json).Asset.name);
         Assert.Null(JsonConvert.DeserializeObject<Holder>("{\"Asset\":42}").Asset);
+        Assert.Contains("\"name\":\"icon\"", JsonConvert.SerializeObject(new Texture2D(1, 1) { name = "icon" }, new UnityObjectJsonConverter()));
     }
 }

@@ -14,8 +14,8 @@ namespace Elrenex.Core.Json.Converter
 			JsonSerializer serializer)
 		{
 			var jObject = JObject.Load(reader);
-			// Built through a non-public constructor, so the result has no GameObject behind it.
-			var result = (Transform) System.Activator.CreateInstance(typeof(Transform), true);
+			// The engine makes a transform only with its GameObject, so a new one is created for it.
+			var result = new GameObject().transform;
 
 			// Each of "position", "scale" and "rotation" must be present; a missing key makes the
 			// indexer return null and CreateReader throw.
@@ -27,8 +27,7 @@ namespace Elrenex.Core.Json.Converter
 		}
 
 		/// <summary>
-		/// Position and scale are written in local space, but rotation in world space, so a rotated
-		/// parent changes what is read back into localRotation.
+		/// Position, scale and rotation are all written in local space, as they are read back.
 		/// </summary>
 		public override void WriteJson(JsonWriter writer, [AllowNull] Transform value, JsonSerializer serializer)
 		{
@@ -43,7 +42,7 @@ namespace Elrenex.Core.Json.Converter
 			vector3JsonConverter.WriteJson(writer, value.localScale, serializer);
 
 			writer.WritePropertyName("rotation");
-			quaternionJsonConverter.WriteJson(writer, value.rotation, serializer);
+			quaternionJsonConverter.WriteJson(writer, value.localRotation, serializer);
 
 			writer.WriteEndObject();
 		}

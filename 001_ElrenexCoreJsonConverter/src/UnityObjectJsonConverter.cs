@@ -18,11 +18,16 @@ namespace Elrenex.Core.Json.Converter
 			// Anything that is not a JSON object, such as null or a primitive, ends up as null.
 			var poll = result?.ToObject<Object>();
 			
-			if (poll == null)
+			// A reference test: the engine's == counts an object it did not make, as this one, as null.
+			if (poll is null)
 				return default;
 
 			return poll;
 		}
+
+		// Written by the serializer's ordinary handling: WriteJson's Serialize call would pick this
+		// converter again where it is registered with the serializer.
+		public override bool CanWrite => false;
 
 		public override void WriteJson(JsonWriter writer, [AllowNull] Object value, JsonSerializer serializer) => serializer.Serialize(writer, value);
 	}

@@ -1,5 +1,6 @@
 // Stand-in for the engine's Object: names, hide flags, destroy with the engine's rule that a
-// destroyed object compares equal to null, object lookup and instantiation. Not the engine itself.
+// destroyed object, or one the engine did not make (a bare Object, a component outside any
+// GameObject), compares equal to null, object lookup and instantiation. Not the engine itself.
 using System;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -30,17 +31,19 @@ namespace UnityEngine
 
         public HideFlags hideFlags { get; set; }
 
+        private bool Missing => _destroyed || GetType() == typeof(Object) || this is Component { gameObject: null };
+
         public static bool operator ==(Object? a, Object? b)
         {
-            bool aMissing = a is null || a._destroyed, bMissing = b is null || b._destroyed;
+            bool aMissing = a is null || a.Missing, bMissing = b is null || b.Missing;
             return aMissing || bMissing ? aMissing && bMissing : ReferenceEquals(a, b);
         }
 
         public static bool operator !=(Object? a, Object? b) => !(a == b);
 
-        public static implicit operator bool(Object? obj) => obj is not null && !obj._destroyed;
+        public static implicit operator bool(Object? obj) => obj is not null && !obj.Missing;
 
-        public override bool Equals(object? other) => other is Object obj ? this == obj : other is null && _destroyed;
+        public override bool Equals(object? other) => other is Object obj ? this == obj : other is null && Missing;
 
         public override int GetHashCode() => RuntimeHelpers.GetHashCode(this);
 
