@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Threading;
 using System.Threading.Tasks;
 using DownloadTestServer;
 using Elrenex.Core.Download;
@@ -43,6 +44,15 @@ public sealed class DownloadTests : IDisposable
     }
 
     [Fact]
+    public async Task DownloadAsyncWritesTheFileWhereItSays()
+    {
+        using var client = new HttpFileDownloadClient(new HttpClient());
+        var saved = (string)await client.DownloadAsync(new FileDownloadRequest(Url(10), "download-tests-bare-name.bin"));
+        Assert.Equal(BytesServer.Content(10), File.ReadAllBytes(saved));
+        File.Delete(saved);
+    }
+
+    [Fact]
     public async Task ResumeSkipsSegmentsTheRecordMarksDone()
     {
         const int size = 4000;
@@ -60,6 +70,26 @@ public sealed class DownloadTests : IDisposable
         Assert.All(bytes.Take(2000), b => Assert.Equal(0xAA, b));
         Assert.Equal(BytesServer.Content(size).Skip(2000), bytes.Skip(2000));
         Assert.False(File.Exists(file + ".dlmeta"));
+    }
+
+    [Fact]
+    public async Task CancelledSegmentedDownloadStopsAndResumesWithItsOwnEvents()
+    {
+        const int size = 4 * 40960;
+        using var client = new HttpFileDownloadClient(new HttpClient());
+        var file = Path.Combine(_dir, "paused.bin");
+        var operation = client.MakeDownload(Url(size), file, new Options { SegmentCount = 4, MaximumBytesPerSecond = 81920, BufferBlockSize = 8192 });
+        var metadataEvents = 0;
+        operation.MetaDataDetermined += _ => metadataEvents++;
+        using var cancel = new CancellationTokenSource(300);
+        await Assert.ThrowsAsync<DownloadRequestException>(() => operation.StartAsync(cancel.Token));
+        Assert.True(JsonConvert.DeserializeObject<Metadata>(File.ReadAllText(file + ".dlmeta"))!.CompletedSegments.Count < 4);
+
+        operation.Resume();
+        await operation.Task!;
+        Assert.Equal(BytesServer.Content(size), File.ReadAllBytes(file));
+        await client.MakeDownload(Url(100), Path.Combine(_dir, "later.bin"), new Options { SegmentCount = 2 }).StartAsync();
+        Assert.Equal(2, metadataEvents);
     }
 
     [Fact]
@@ -178,6 +208,9 @@ public sealed class DownloadTests : IDisposable
         var unreachable = client.MakeDownload($"http://127.0.0.1:{closedPort.Port}/bytes/10", Path.Combine(_dir, "x.bin"), new Options { SegmentCount = 1, MaxTryAgainOnFailover = 1 });
         var error = await Assert.ThrowsAsync<DownloadRequestException>(() => unreachable.StartAsync());
         Assert.IsType<HttpRequestException>(error.InnerException);
+        var started = client.MakeDownload($"http://127.0.0.1:{closedPort.Port}/bytes/10", Path.Combine(_dir, "z.bin"), new Options { SegmentCount = 1, MaxTryAgainOnFailover = 1 });
+        started.Start();
+        await Assert.ThrowsAsync<DownloadRequestException>(() => started.Task!);
 
         var blocker = Path.Combine(_dir, "file-not-folder");
         File.WriteAllText(blocker, "");

@@ -106,9 +106,9 @@ public abstract class BaseHttpFileDownloadClient : IDownloadClient<FileDownloadR
             _logger.LogInformation("Starting download for URL: {Url} to location: {SaveLocation}", 
                 request.Url, saveLocation);
 
-            // The string overload rejects an empty or whitespace SaveLocation before any request
-            // is made.
-            var operation = MakeDownload(request.Url, request.SaveLocation);
+            // The file goes to the resolved location that is returned below; an empty or
+            // whitespace SaveLocation is rejected before any request is made.
+            var operation = MakeDownload(request.Url, saveLocation);
             if (progress != null)
                 operation.DownloadProgressChanged += progress.Report;
             await operation.StartAsync(cancellationToken);

@@ -131,7 +131,7 @@ public class HttpFileDownloadClient : IDisposable, IDownloadClient<FileDownloadR
             
             // No options are passed, so MakeDownload falls back to a default Options and its
             // default SegmentCount decides single or segmented.
-            var operation = MakeDownload(request.Url, request.SaveLocation);
+            var operation = MakeDownload(request.Url, saveLocation);
             if (progress != null)
                 operation.DownloadProgressChanged += progress.Report;
             await operation.StartAsync(cancellationToken);

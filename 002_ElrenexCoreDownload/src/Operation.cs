@@ -54,7 +54,7 @@ public class Operation
         MetaDataDetermined?.Invoke(obj);
     }
 
-    // Properties to access download state
+    // Properties to access download state; after Start or Resume, Task is the whole run
     public Task? Task => _downloadTask;
     public Options Options => _options;
 
@@ -83,6 +83,11 @@ public class Operation
                 return;
             }
             _isStarted = true;
+
+            // Create the cancellation token source inside the lock, so a Pause or Stop right
+            // after the start finds it
+            _cancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(
+                cancellationTokenSource ?? CancellationToken.None);
         }
 
         try
@@ -91,10 +96,6 @@ public class Operation
             
             // Trigger download started event
             DownloadStarted?.Invoke();
-
-            // Create the cancellation token source
-            _cancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(
-                cancellationTokenSource ?? CancellationToken.None);
 
             // Wrap the progress reporting to trigger events
             var progressWrapper = new Progress<float>(progressValue =>
@@ -138,9 +139,12 @@ public class Operation
     public void Start()
     {
         _logger.LogInformation("Starting download operation synchronously");
-        // The returned task is not awaited, so exceptions from the download are not seen by this
-        // caller.
-        StartAsync();
+        // The returned task is not awaited here; the Task property holds it, so the caller can
+        // await it and learn whether the download failed. A call while already started returns a
+        // completed task and leaves the running one in place.
+        var run = StartAsync();
+        if (!run.IsCompletedSuccessfully)
+            _downloadTask = run;
     }
 
     public void Pause()

@@ -77,16 +77,24 @@ public class SegmentHttpFileDownloadClient : BaseHttpFileDownloadClient
 
         try
         {
-            // A new HttpClient is made for each operation so that the operation's Timeout applies.
-            // The operation disposes it when it ends, whether it succeeds or fails.
-            var client = new HttpClient()
-            {
-                Timeout = options.Timeout
-            };
-
-            var operation = new Operation(options, 
+            Operation operation = null!;
+            operation = new Operation(options, 
                 async (cancellationToken, progress) => 
                 {
+                    // A new HttpClient is made for each run of the operation so that the operation's
+                    // Timeout applies. The run disposes it when it ends, whether it succeeds or fails,
+                    // and a resumed run makes its own.
+                    var client = new HttpClient()
+                    {
+                        Timeout = options.Timeout
+                    };
+
+                    // The handlers are attached to the client's events for this run only, so an
+                    // operation receives the events of its own downloads and not of later ones.
+                    DownloadStarted += operation.NotifyDownloadStarted;
+                    SegmentDownloadProgressChanged += operation.NotifySegmentDownloadProgressChanged;
+                    DownloadCompleted += operation.NotifyDownloadCompleted;
+                    MetaDataDetermined += operation.NotifyMetaDataDetermined;
                     try
                     {
                         var metadata = await PrepareMetadataAsync(sourceUrl, destinationPath, options, metadataPath, client);
@@ -101,15 +109,12 @@ public class SegmentHttpFileDownloadClient : BaseHttpFileDownloadClient
                     finally
                     {
                         client?.Dispose();
+                        DownloadStarted -= operation.NotifyDownloadStarted;
+                        SegmentDownloadProgressChanged -= operation.NotifySegmentDownloadProgressChanged;
+                        DownloadCompleted -= operation.NotifyDownloadCompleted;
+                        MetaDataDetermined -= operation.NotifyMetaDataDetermined;
                     }
                 });
-
-            // The handlers are attached to the client's events and are never removed. Every
-            // operation created by this client receives the events of every later download.
-            DownloadStarted += operation.NotifyDownloadStarted;
-            SegmentDownloadProgressChanged += operation.NotifySegmentDownloadProgressChanged;
-            DownloadCompleted += operation.NotifyDownloadCompleted;
-            MetaDataDetermined += operation.NotifyMetaDataDetermined;
 
             return operation;
         }
@@ -185,10 +190,11 @@ public class SegmentHttpFileDownloadClient : BaseHttpFileDownloadClient
                     : start + segmentSize - 1;
 
                 // On a resume, segments recorded as done are reported at full progress and are not
-                // enqueued again. Their bytes are not added to _totalBytesDownloaded, so the
-                // overall progress of a resumed run stays below 1.
+                // enqueued again. Their bytes count as downloaded, so the overall progress of a
+                // resumed run reaches 1.
                 if (options.EnableResume && metadata.CompletedSegments.Any(x => x == segmentIndex))
                 {
+                    Interlocked.Add(ref _totalBytesDownloaded, end - start + 1);
                     OnSegmentDownloadProgressChanged(segmentIndex, 1);
                     _logger?.LogDebug("Segment {SegmentIndex} already completed. Skipping...", segmentIndex);
                     continue;
@@ -208,7 +214,7 @@ public class SegmentHttpFileDownloadClient : BaseHttpFileDownloadClient
 
                 // The job is given the token from the job manager, not the operation's token.
                 // Stopping or cancelling happens through _jobManager, as in CancelDownload and
-                // CancelSegment.
+                // CancelSegment; the operation's token stops the jobs below.
                 var job = _jobManager.CreateJob(async (jobProgress, jobCancellationToken) =>
                 {
                     await DownloadSegmentAsync(sourceUrl, destinationPath, start, end, options, metadata, metadataPath, segmentIndex, progress, jobCancellationToken, client);
@@ -226,11 +232,16 @@ public class SegmentHttpFileDownloadClient : BaseHttpFileDownloadClient
                 _logger?.LogInformation("Job enqueued for segment {SegmentIndex} - JobKey: {JobKey}", segmentIndex, jobKey);
             }
 
+            // Cancelling the operation (its caller's token, Pause or Stop) stops the segment jobs,
+            // and the run then ends as cancelled, keeping the metadata file for a resume.
+            using var stopJobs = cancellationToken.Register(() => _jobManager?.StopAllJobs());
+
             // Wait for all jobs to complete
             await Task.Delay(100);
             _logger?.LogInformation("Waiting for all jobs to complete");
             await _jobManager.WaitForAllJobsToComplete();
             _logger?.LogInformation("All jobs completed");
+            cancellationToken.ThrowIfCancellationRequested();
 
             // Clean up metadata file after successful completion
             if (File.Exists(metadataPath))
@@ -259,6 +270,7 @@ public class SegmentHttpFileDownloadClient : BaseHttpFileDownloadClient
         _logger?.LogInformation("Destination path received: '{DestinationPath}'", destinationPath);
 
         using var request = new HttpRequestMessage(HttpMethod.Get, url);
+        var totalBytesRead = 0L;
         try
         {
             request.Headers.Range = new RangeHeaderValue(start, end);
@@ -282,7 +294,6 @@ public class SegmentHttpFileDownloadClient : BaseHttpFileDownloadClient
             // The buffer is held between 8 KB and 256 KB, whatever BufferBlockSize is set to.
             var bufferSize = Math.Clamp(options.BufferBlockSize, 8 * 1024, 256 * 1024);
             var buffer = new byte[bufferSize];
-            var totalBytesRead = 0L;
 
             int bytesRead;
             while ((bytesRead = await responseStream.ReadAsync(buffer, 0, buffer.Length, cancellationToken)) > 0)
@@ -332,6 +343,13 @@ public class SegmentHttpFileDownloadClient : BaseHttpFileDownloadClient
             }
 
             _logger?.LogDebug("Segment {SegmentIndex} completed.", segmentIndex);
+        }
+        catch
+        {
+            // A failed attempt's bytes no longer count: a retry or a resume downloads the whole
+            // segment again.
+            Interlocked.Add(ref _totalBytesDownloaded, -totalBytesRead);
+            throw;
         }
         finally
         {

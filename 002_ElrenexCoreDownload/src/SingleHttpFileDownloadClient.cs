@@ -54,13 +54,18 @@ public class SingleHttpFileDownloadClient : BaseHttpFileDownloadClient
 
         _logger?.LogInformation("Creating single-stream download operation for URL: {SourceUrl} to destination: {DestinationPath}", sourceUrl, destinationPath);
 
-        var operation = new Operation(options,
+        Operation operation = null!;
+        operation = new Operation(options,
             async (cancellationToken, progress) =>
             {
-                // As in the segmented client, each operation has its own HttpClient so that the
-                // operation's Timeout applies.
+                // As in the segmented client, each run has its own HttpClient so that the
+                // operation's Timeout applies, and the handlers are attached for this run only.
                 using var client = new HttpClient() { Timeout = options.Timeout };
                 using var linked = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, _cancellation.Token);
+                DownloadStarted += operation.NotifyDownloadStarted;
+                SegmentDownloadProgressChanged += operation.NotifySegmentDownloadProgressChanged;
+                DownloadCompleted += operation.NotifyDownloadCompleted;
+                MetaDataDetermined += operation.NotifyMetaDataDetermined;
                 try
                 {
                     await DownloadAsync(sourceUrl, destinationPath, options, progress, linked.Token, client);
@@ -70,12 +75,14 @@ public class SingleHttpFileDownloadClient : BaseHttpFileDownloadClient
                     _logger?.LogError(ex, "Error during single-stream download operation for URL: {SourceUrl}", sourceUrl);
                     throw;
                 }
+                finally
+                {
+                    DownloadStarted -= operation.NotifyDownloadStarted;
+                    SegmentDownloadProgressChanged -= operation.NotifySegmentDownloadProgressChanged;
+                    DownloadCompleted -= operation.NotifyDownloadCompleted;
+                    MetaDataDetermined -= operation.NotifyMetaDataDetermined;
+                }
             });
-
-        DownloadStarted += operation.NotifyDownloadStarted;
-        SegmentDownloadProgressChanged += operation.NotifySegmentDownloadProgressChanged;
-        DownloadCompleted += operation.NotifyDownloadCompleted;
-        MetaDataDetermined += operation.NotifyMetaDataDetermined;
 
         return operation;
     }

@@ -235,11 +235,6 @@ namespace Elrenex.Core.Download
                 downloadManager.RegisterRequestHandlerFactory<FileDownloadRequest, string>(() => handler);
                 
                 var request = new FileDownloadRequest(TestUrl, testFile);
-                // The handlers are attached after Enqueue, so events raised before the
-                // subscriptions run are not in the captured list.
-                var jobId = downloadManager.Enqueue(request);
-                
-                Console.WriteLine($"Request enqueued with job ID: {jobId}");
 
                 // Test 2: Monitor download events
                 Console.WriteLine("Test 2: Monitor download events");
@@ -252,6 +247,11 @@ namespace Elrenex.Core.Download
                     events.Add($"Download {jobId} completed: {success}, {message}");
                 downloadManager.DownloadFailed += (jobId, jobName, error) => 
                     events.Add($"Download {jobId} failed: {error}");
+
+                // The handlers are attached before Enqueue, so the job manager cannot start the job
+                // and raise its first events before they are in place.
+                var jobId = downloadManager.Enqueue(request);
+                Console.WriteLine($"Request enqueued with job ID: {jobId}");
 
                 // Blocks until the queue drains, so the events and statistics printed below are
                 // final for this job.
