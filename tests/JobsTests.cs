@@ -104,9 +104,10 @@ public class JobsTests
     [Fact]
     public async Task DuplicationPoliciesTreatAQueuedOrRunningKey()
     {
-        using var manager = new JobManager();
-        var first = manager.CreateJob(Work("first", 200), Key("dup"));
+        using var manager = new JobManager(new JobManagerConfig { MaxConcurrentJobs = 4 });
+        var first = manager.CreateJob(Work("first", 500), Key("dup"));
         manager.EnqueueJob(first);
+        await Task.Delay(50);
 
         var ignored = manager.CreateJob(Work("ignored"), Key("dup"));
         manager.EnqueueJob(ignored, DuplicationEnqueuePolicy.Ignore);
@@ -118,6 +119,18 @@ public class JobsTests
         manager.EnqueueJob(shared, DuplicationEnqueuePolicy.NoDuplicate);
         Assert.True(shared.IsDeduplicated);
         Assert.Equal("first", await manager.WaitAsync(shared.JobID));
+
+        manager.EnqueueJob(manager.CreateJob(async (p, t) => { await Task.Delay(100, t); throw new InvalidOperationException(); }, new JobConfig { JobKey = "fails", EnableRetry = false }));
+        manager.EnqueueJob(manager.CreateJob(Work("slow", 2000), Key("slow")));
+        await Task.Delay(50);
+        var mirrorsFailure = manager.CreateJob(Work("own result"), Key("fails"));
+        var cancelledMirror = manager.CreateJob(Work("own result"), Key("slow"));
+        manager.EnqueueJob(mirrorsFailure, DuplicationEnqueuePolicy.NoDuplicate);
+        manager.EnqueueJob(cancelledMirror, DuplicationEnqueuePolicy.NoDuplicate);
+        await Assert.ThrowsAsync<InvalidOperationException>(() => manager.WaitAsync(mirrorsFailure.JobID));
+        manager.CancelJobById(cancelledMirror.JobID);
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => manager.WaitAsync(cancelledMirror.JobID));
+        manager.CancelJob("slow");
 
         var a = manager.CreateJob(Work("a", 500), Key("rep"));
         manager.EnqueueJob(a);
@@ -279,5 +292,47 @@ public class JobsTests
         await other;
         Assert.False(runner.IsTaskRunning("other"));
         Assert.Equal(2, runs);
+    }
+
+    [Fact]
+    public async Task UniqueTaskRunnerRemovesOnlyItsOwnFinishedEntry()
+    {
+        var runs = new List<TaskCompletionSource>();
+        var throwsOnce = 0;
+        using var runner = new UniqueTaskRunner<string>(key =>
+        {
+            if (key == "bad" && throwsOnce++ == 0) throw new InvalidOperationException();
+            var run = new TaskCompletionSource();
+            runs.Add(run);
+            return run.Task;
+        });
+        await Assert.ThrowsAsync<InvalidOperationException>(() => runner.RunAsync("bad"));
+        Assert.False(runner.IsTaskRunning("bad"));
+
+        Assert.True(runner.TryRunAsync("try", out var tried));
+        runs[^1].SetResult();
+        await tried;
+        Assert.False(runner.IsTaskRunning("try"));
+
+        await Task.Run(() =>
+        {
+            _ = runner.RunAsync("k");
+            var late = new HeldContext();
+            SynchronizationContext.SetSynchronizationContext(late);
+            _ = runner.RunAsync("k");
+            SynchronizationContext.SetSynchronizationContext(null);
+            runs[^1].SetResult();
+            SpinWait.SpinUntil(() => !runner.IsTaskRunning("k"));
+            _ = runner.RunAsync("k");
+            late.Held.ForEach(post => post.Callback(post.State));
+            Assert.True(runner.IsTaskRunning("k"));
+        });
+    }
+
+    private sealed class HeldContext : SynchronizationContext
+    {
+        public readonly List<(SendOrPostCallback Callback, object State)> Held = new();
+
+        public override void Post(SendOrPostCallback callback, object state) => Held.Add((callback, state));
     }
 }

@@ -204,11 +204,11 @@ namespace Elrenex.Core.Jobs;
                     {
                         try
                         {
-                            // Without a per-job Timeout the mirror waits at most 300 ms. The delay
-                            // is tied to the caller's token, so cancelling that token also
-                            // completes it and takes the timeout branch.
+                            // Without a per-job Timeout the mirror waits until the original ends.
+                            // The delay is tied to the caller's token, so cancelling that token
+                            // also completes it, and the mirror then ends as cancelled.
                             var timeoutTask = System.Threading.Tasks.Task.Delay(
-                                Timeout ?? TimeSpan.FromMilliseconds(300),
+                                Timeout ?? System.Threading.Timeout.InfiniteTimeSpan,
                                 cancellationToken);
 
                             // Bridge original job progress
@@ -219,12 +219,12 @@ namespace Elrenex.Core.Jobs;
                             _progressReporter.Report(lastReportedProgress);
 
                             // WhenAny does not rethrow a fault or cancellation from the original
-                            // job. A failed original therefore leaves its Result null, and the
-                            // fallback string is returned below.
+                            // job or the delay; each is awaited below for that.
                             var winner = await System.Threading.Tasks.Task.WhenAny(_deduplicatedJob.Task, timeoutTask);
 
                             if (winner == timeoutTask)
                             {
+                                await timeoutTask;
                                 // Timeout reached - ensure 100% progress
                                 ReportProgressIfChanged(1.0f);
                                 // Result is read at the moment the wait ends. If the original has
@@ -233,9 +233,10 @@ namespace Elrenex.Core.Jobs;
                                 return _deduplicatedJob.Result ?? "Deduplicated job completed with no result";
                             }
 
-                            // Original job finished - ensure 100% progress
+                            // Original job finished - ensure 100% progress. Its task gives its
+                            // result, or rethrows its failure, before its Result is set.
                             ReportProgressIfChanged(1.0f);
-                            return _deduplicatedJob.Result ?? "Deduplicated job completed with no result";
+                            return await _deduplicatedJob.Task ?? "Deduplicated job completed with no result";
                         }
                         catch (Exception)
                         {

@@ -119,8 +119,8 @@ namespace Elrenex.Core.Jobs
                 int completed = _completedJobs;
                 // The completed count is read once into a local so the zero check and the division
                 // use the same value; for example 1500 ms over 3 completed jobs gives 500. The
-                // total is read without Interlocked.Read here, unlike in TotalExecutionTimeMs.
-                return completed != 0 ? (double)_totalExecutionTimeMs / completed : 0;
+                // total is read with Interlocked.Read, as in TotalExecutionTimeMs.
+                return completed != 0 ? (double)Interlocked.Read(ref _totalExecutionTimeMs) / completed : 0;
             }
         }
 

@@ -53,7 +53,9 @@ public class UniqueTaskRunner<TKey> : IDisposable
         // 线程安全的任务创建
         var taskEntry = _tasks.GetOrAdd(
             key: key,
-            valueFactory: _ => new Lazy<Task>(() => _taskFactory(key))
+            // The async wrapper turns a factory that throws at once into a faulted task, which
+            // Lazy does not cache as an exception.
+            valueFactory: _ => new Lazy<Task>(async () => await _taskFactory(key))
         );
 
         // A faulted or cancelled task also counts as completed, so it is removed too, while its
@@ -66,9 +68,10 @@ public class UniqueTaskRunner<TKey> : IDisposable
         finally
         {
             // 自动清理已完成任务
+            // Only this entry is removed; a newer run stored under the key stays.
             if (Config.AutoCleanupCompletedTasks && taskEntry.Value.IsCompleted)
             {
-                _tasks.TryRemove(key, out _);
+                _tasks.TryRemove(new KeyValuePair<TKey, Lazy<Task>>(key, taskEntry));
             }
         }
     }
@@ -89,8 +92,11 @@ public class UniqueTaskRunner<TKey> : IDisposable
             return false;
         }
 
-        var taskEntry = _tasks.GetOrAdd(key, _ => new Lazy<Task>(() => _taskFactory(key)));
+        var taskEntry = _tasks.GetOrAdd(key, _ => new Lazy<Task>(async () => await _taskFactory(key)));
         task = taskEntry.Value;
+        // With auto cleanup on, the entry goes once the task ends, as in RunAsync.
+        if (Config.AutoCleanupCompletedTasks)
+            task.ContinueWith(_ => _tasks.TryRemove(new KeyValuePair<TKey, Lazy<Task>>(key, taskEntry)), TaskContinuationOptions.ExecuteSynchronously);
         return true;
     }
 
