@@ -132,10 +132,19 @@ namespace Elrenex.Unity.Addressable
             try
             {
                 var handle = Addressables.LoadContentCatalogAsync(catalogUrl);
-                await handle.Task;
-                // Stored only after the task completes without throwing, so a failed first load
-                // leaves no entry behind.
+                // Stored before the wait, so a second load of the same URL meanwhile awaits this
+                // handle instead of loading the catalog again.
                 loadedCatalogs[catalogUrl] = handle;
+                await handle.Task;
+                // The handle's task completes without throwing when the load fails, so a failed
+                // load is dropped, released and thrown here, leaving no entry behind.
+                if (handle.Status != AsyncOperationStatus.Succeeded)
+                {
+                    var error = handle.OperationException ?? new Exception($"Catalog load failed: {catalogUrl}");
+                    loadedCatalogs.Remove(catalogUrl);
+                    Addressables.Release(handle);
+                    throw error;
+                }
                 Debug.Log($"Catalog loaded successfully: {catalogUrl}");
             }
             catch (System.Exception ex)
@@ -497,9 +506,20 @@ namespace Elrenex.Unity.Addressable
             // Instantiate asset (from memory)
             var instantiateHandle = Addressables.InstantiateAsync(resourceLocation, parent);
 
-            // The handle is not kept here, so tracking the instance is left to Addressables and
-            // the returned GameObject.
-            return await instantiateHandle.AsTask<GameObject>(null, cancellationToken);
+            // On success the handle is not kept here, so tracking the instance is left to
+            // Addressables and the returned GameObject. On cancellation it is released here.
+            try
+            {
+                return await instantiateHandle.AsTask<GameObject>(null, cancellationToken);
+            }
+            catch
+            {
+                if (instantiateHandle.IsValid())
+                {
+                    Addressables.Release(instantiateHandle);
+                }
+                throw;
+            }
         }
 
         /// <summary>
@@ -564,7 +584,9 @@ namespace Elrenex.Unity.Addressable
         /// </summary>
         public async void CleanBundleCache()
         {
-            await Addressables.CleanBundleCache((IEnumerable<string>)null).Task;
+            var handle = Addressables.CleanBundleCache((IEnumerable<string>)null);
+            await handle.Task;
+            Addressables.Release(handle);
         }
     }
 }

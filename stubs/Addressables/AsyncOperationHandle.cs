@@ -1,7 +1,10 @@
 // Stand-in for the Addressables package's operation handles: a handle wraps a task, reports
-// progress and download status, and stops being valid once released. Not the package itself.
+// progress and download status, and stops being valid once released. As the package's, its Task
+// completes without throwing when the operation fails; Status and OperationException tell the
+// failure. Not the package itself.
 using System;
 using System.Threading;
+using System.Threading.Tasks;
 
 namespace UnityEngine.ResourceManagement.AsyncOperations
 {
@@ -36,11 +39,13 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
     {
         internal readonly OperationState State;
         private readonly System.Threading.Tasks.Task<TObject> _task;
+        private readonly System.Threading.Tasks.Task<TObject> _completion;
 
         internal AsyncOperationHandle(OperationState state, System.Threading.Tasks.Task<TObject> task)
         {
             State = state;
             _task = task;
+            _completion = task.ContinueWith(t => t.IsCompletedSuccessfully ? t.Result : default!, TaskContinuationOptions.ExecuteSynchronously);
         }
 
         public bool IsDone => _task.IsCompleted;
@@ -53,9 +58,9 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public TObject Result => _task.IsCompletedSuccessfully ? _task.Result : default!;
 
         /// <summary>
-        /// Faults with the operation's exception when it fails.
+        /// Gives the result, or the default when the operation fails.
         /// </summary>
-        public System.Threading.Tasks.Task<TObject> Task => _task;
+        public System.Threading.Tasks.Task<TObject> Task => _completion;
 
         public Exception OperationException => _task.Exception?.InnerException!;
 
@@ -76,11 +81,13 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
     {
         internal readonly OperationState State;
         private readonly System.Threading.Tasks.Task _task;
+        private readonly System.Threading.Tasks.Task _completion;
 
         internal AsyncOperationHandle(OperationState state, System.Threading.Tasks.Task task)
         {
             State = state;
             _task = task;
+            _completion = task.ContinueWith(_ => { }, TaskContinuationOptions.ExecuteSynchronously);
         }
 
         public bool IsDone => _task.IsCompleted;
@@ -90,7 +97,7 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public AsyncOperationStatus Status => !IsDone ? AsyncOperationStatus.None
             : _task.IsCompletedSuccessfully ? AsyncOperationStatus.Succeeded : AsyncOperationStatus.Failed;
 
-        public System.Threading.Tasks.Task Task => _task;
+        public System.Threading.Tasks.Task Task => _completion;
 
         public Exception OperationException => _task.Exception?.InnerException!;
 
