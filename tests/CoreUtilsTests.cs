@@ -40,6 +40,11 @@ public class CoreUtilsTests
     {
     }
 
+    public class ReadsCounted : MonoBehaviour
+    {
+        private void Awake() => _ = Counted.Instance;
+    }
+
     private static Texture2D Texture(params Color[] pixels)
     {
         var texture = new Texture2D(pixels.Length, 1);
@@ -162,6 +167,16 @@ public class CoreUtilsTests
         Object.Destroy(instance.gameObject);
         Assert.False(Counted.HasInstance);
         Assert.Equal("early", Counted.CreateEarly("early").name);
+
+        Object.Destroy(Counted.Instance.gameObject);
+        var scene = new GameObject("scene-placed");
+        scene.SetActive(false);
+        scene.AddComponent<ReadsCounted>();
+        var placed = scene.AddComponent<Counted>();
+        scene.SetActive(true);
+        Assert.Same(placed, Counted.Instance);
+        Assert.Equal(1, placed.Awakened);
+        Object.Destroy(scene);
     }
 
     [Fact]

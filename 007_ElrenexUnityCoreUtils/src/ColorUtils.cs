@@ -52,7 +52,7 @@ namespace Elrenex.Unity.Core.Utils
                 return Color.white;
             }
 
-            return CalculateAdaptiveColor(texture, darkColor.Value, lightColor.Value,
+            return CalculateAdaptiveColor(texture.GetPixels(), darkColor.Value, lightColor.Value,
                 brightnessThreshold, useDominantColor, tintStrength);
         }
 
@@ -83,10 +83,11 @@ namespace Elrenex.Unity.Core.Utils
                 return Color.white;
             }
 
-            // The pixel loop runs on a worker thread; it still reads the texture there, so the
-            // Unity API call happens off the main thread.
+            // The texture is read here, on the calling (main) thread, as the engine requires;
+            // only the pixel loop runs on a worker thread.
+            Color[] pixels = texture.GetPixels();
             return await Task.Run(() => CalculateAdaptiveColor(
-                texture,
+                pixels,
                 darkColor.Value,
                 lightColor.Value,
                 brightnessThreshold,
@@ -98,14 +99,13 @@ namespace Elrenex.Unity.Core.Utils
         /// Calculates the adaptive color using alpha-weighted RGB average
         /// </summary>
         private static Color CalculateAdaptiveColor(
-            Texture2D texture,
+            Color[] pixels,
             Color darkColor,
             Color lightColor,
             float brightnessThreshold,
             bool useDominantColor,
             float tintStrength)
         {
-            Color[] pixels = texture.GetPixels();
 
             float weightedRSum = 0f;
             float weightedGSum = 0f;

@@ -69,9 +69,10 @@ namespace Elrenex.Unity.Core.Utils
             // the object's components.
             go.SetActive(false);
             await Task.Yield();
-            // The object may have been destroyed during the yield; this line then acts on a
-            // destroyed object.
-            go.SetActive(true);
+            // The object may have been destroyed during the yield, for example by a scene
+            // change; it is then left alone.
+            if (go != null)
+                go.SetActive(true);
         }
     }
 }

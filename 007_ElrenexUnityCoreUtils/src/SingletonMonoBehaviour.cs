@@ -119,8 +119,9 @@ namespace Elrenex.Unity.Core.Utils
 
         protected virtual void Awake()
         {
-            // Covers objects placed in a scene that were never reached through Instance.
-            if (_instance == null)
+            // Covers objects placed in a scene, including one that Instance found before its
+            // Awake ran.
+            if (_instance == null || _instance == this)
             {
                 _instance = this as TMonoBehaviour;
                 // A scene-placed instance is moved to the persistent scene too, taking its whole
