@@ -14,15 +14,15 @@ namespace Elrenex.Core.Json.Converter
 		public override Object ReadJson(JsonReader reader, System.Type objectType, [AllowNull] Object existingValue, bool hasExistingValue,
 			JsonSerializer serializer)
 		{
-			var result = (serializer.Deserialize(reader) as JObject);
+			var jObject = serializer.Deserialize(reader) as JObject;
 			// Anything that is not a JSON object, such as null or a primitive, ends up as null.
-			var poll = result?.ToObject<Object>();
+			var unityObject = jObject?.ToObject<Object>();
 			
 			// A reference test: the engine's == counts an object it did not make, as this one, as null.
-			if (poll is null)
+			if (unityObject is null)
 				return default;
 
-			return poll;
+			return unityObject;
 		}
 
 		// Written by the serializer's ordinary handling: WriteJson's Serialize call would pick this
