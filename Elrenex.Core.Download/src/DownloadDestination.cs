@@ -181,7 +181,7 @@ namespace Elrenex.Core.Download
         {
             try
             {
-                return System.IO.Path.GetExtension(Utils.GetFileNameFormUrl(sourceUrl!));
+                return System.IO.Path.GetExtension(Utils.GetFileNameFromUrl(sourceUrl!));
             }
             catch
             {
@@ -200,7 +200,7 @@ namespace Elrenex.Core.Download
             // fails because of the extension.
             try
             {
-                return System.IO.Path.GetExtension(Utils.GetFileNameFormUrl(sourceUrl!));
+                return System.IO.Path.GetExtension(Utils.GetFileNameFromUrl(sourceUrl!));
             }
             catch
             {

@@ -146,11 +146,11 @@ public class DownloadManager : IDownloadManager
                 // on a job thread with the values from this call. Any exception is logged here and
                 // rethrown so that the job manager still sees the failure and raises the job's
                 // Error event.
-                var job = _jobManager.CreateJob(async (Progress, jobCancellationToken) =>
+                var job = _jobManager.CreateJob(async (progress, jobCancellationToken) =>
                 {
                     try
                     {
-                        var result = await ProcessRequestAsync(request, Progress, jobCancellationToken);
+                        var result = await ProcessRequestAsync(request, progress, jobCancellationToken);
                         _logger.LogInformation("Download request completed successfully for key: {RequestKey}",
                                    requestKey);
                         return result;
@@ -164,7 +164,7 @@ public class DownloadManager : IDownloadManager
 
                 }, jobConfig);
 
-                // Wire up job lifecycle events to grow download events and manage deduplication tracking
+                // Wire up job lifecycle events to raise download events and manage deduplication tracking
                 job.Completed += () =>
                 {
                     _logger.LogInformation("Download job {JobId} completed successfully", job.JobID);

@@ -49,9 +49,9 @@ public class Operation
         DownloadCompleted?.Invoke();
     }
 
-    public void NotifyMetaDataDetermined(Metadata obj)
+    public void NotifyMetaDataDetermined(Metadata metadata)
     {
-        MetaDataDetermined?.Invoke(obj);
+        MetaDataDetermined?.Invoke(metadata);
     }
 
     // Properties to access download state; after Start or Resume, Task is the whole run
@@ -73,7 +73,7 @@ public class Operation
     /// A second call while the first has started only logs a warning and returns, so the action
     /// never runs twice at once.
     /// </summary>
-    public async Task StartAsync(CancellationToken? cancellationTokenSource = default)
+    public async Task StartAsync(CancellationToken? cancellationToken = default)
     {
         lock (_operationLock)
         {
@@ -87,7 +87,7 @@ public class Operation
             // Create the cancellation token source inside the lock, so a Pause or Stop right
             // after the start finds it
             _cancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(
-                cancellationTokenSource ?? CancellationToken.None);
+                cancellationToken ?? CancellationToken.None);
         }
 
         try

@@ -16,7 +16,7 @@ public static class Utils
     /// <summary>
     /// The last segment of the URL's path, without its query.
     /// </summary>
-    public static string GetFileNameFormUrl(string url)
+    public static string GetFileNameFromUrl(string url)
     {
         return Path.GetFileName(new Uri(url).AbsolutePath);
     }
