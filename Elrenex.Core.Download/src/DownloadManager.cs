@@ -299,11 +299,9 @@ public class DownloadManager : IDownloadManager
                 throw new DownloadConfigurationException($"Handler {handlerType.Name} does not have HandleRequestAsync method");
             }
 
-            Task task;
             // The Invoke result is assumed to be a Task. The signature check above limits this to
             // the handler's declared return type.
-            var result = handleMethod.Invoke(handlerInstance, new object?[] { request, progress, cancellationToken });
-            task = (Task)result!;
+            var task = (Task)handleMethod.Invoke(handlerInstance, new object?[] { request, progress, cancellationToken })!;
             // Awaiting the task rethrows the handler's own exception. The catch below then wraps
             // it in a DownloadRequestException, while a DownloadConfigurationException passes
             // through unchanged.
@@ -311,8 +309,7 @@ public class DownloadManager : IDownloadManager
 
             // The result is read from the task's Result property, which only exists on a generic
             // Task. A plain Task has no Result property, so a null result is returned for it.
-            var option = task.GetType().GetProperty("Result")?.GetValue(task)!;
-            return option;
+            return task.GetType().GetProperty("Result")?.GetValue(task)!;
         }
         catch (Exception ex) when (ex is not DownloadConfigurationException)
         {
@@ -589,8 +586,7 @@ public class DownloadManager : IDownloadManager
                 return typedResult;
             }
 
-            var convertedResult = (TResult)result;
-            return convertedResult;
+            return (TResult)result;
         }
         catch (InvalidCastException ex)
         {

@@ -1,7 +1,6 @@
 using System.Net.Http.Headers;
 using Newtonsoft.Json;
 using Microsoft.Extensions.Logging;
-using Elrenex.Core.Download;
 using Elrenex.Core.Jobs;
 using Elrenex.Core.Download.Exceptions;
 
@@ -312,7 +311,7 @@ public class SegmentHttpFileDownloadClient : BaseHttpFileDownloadClient
                 
                 if (progress != null) 
                 {
-                    progress?.Report(progressPercentage);
+                    progress.Report(progressPercentage);
                     _logger?.LogInformation("Progress reported: {ProgressPercentage:P2} for segment {SegmentIndex}", progressPercentage, segmentIndex);
                 }
                 else 
@@ -396,8 +395,7 @@ public class SegmentHttpFileDownloadClient : BaseHttpFileDownloadClient
         // Update metadata with optimal segment count if not specified
         if (metadata.SegmentCount == null)
         {
-            var optimalSegmentCount = CalculateOptimalSegmentCount(totalSize, options);
-            metadata.SegmentCount = optimalSegmentCount;
+            metadata.SegmentCount = CalculateOptimalSegmentCount(totalSize, options);
             SaveMetadata(metadata, metadataPath);
         }
 
@@ -410,11 +408,10 @@ public class SegmentHttpFileDownloadClient : BaseHttpFileDownloadClient
         // capped at MaxSegmentsPerServer. For example, 100 MB with an 8 MB optimal size, a minimum
         // of 2 and a maximum of 8 gives 8, since 12 is capped. 1 MB gives 2, since 0 is raised to
         // the minimum.
-        var calculatedSegments = (int)Math.Min(
+        return (int)Math.Min(
             options.MaxSegmentsPerServer,
             Math.Max(options.MinSegments,
                 totalFileSize / options.OptimalSegmentSize));
-        return calculatedSegments;
     }
 
     private void SaveMetadata(Metadata metadata, string metadataPath)
