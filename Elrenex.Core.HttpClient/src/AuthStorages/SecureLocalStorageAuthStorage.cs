@@ -318,11 +318,11 @@ public class SecureLocalStorageAuthStorage : LocalStorageAuthStorage
             var tag = new byte[16];
             // The slicing offsets must match Encrypt's layout exactly: nonce from 0 to 11,
             // ciphertext from 12, tag in the last 16 bytes.
-            var ciphertext = new byte[encryptedData.Length - 12 - 16];
+            var ciphertext = new byte[encryptedData.Length - nonce.Length - tag.Length];
 
-            Array.Copy(encryptedData, 0, nonce, 0, 12);
-            Array.Copy(encryptedData, 12, ciphertext, 0, ciphertext.Length);
-            Array.Copy(encryptedData, 12 + ciphertext.Length, tag, 0, 16);
+            Array.Copy(encryptedData, 0, nonce, 0, nonce.Length);
+            Array.Copy(encryptedData, nonce.Length, ciphertext, 0, ciphertext.Length);
+            Array.Copy(encryptedData, nonce.Length + ciphertext.Length, tag, 0, tag.Length);
 
             var plaintext = new byte[ciphertext.Length];
             // Throws if the tag does not verify, for example after the key changes; the readers
