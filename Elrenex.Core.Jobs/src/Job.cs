@@ -253,8 +253,7 @@ namespace Elrenex.Core.Jobs;
                 }
 
                 // Await the job task
-                var result = await Task;
-                _result = result;
+                _result = await Task;
 
                 // Final progress report
                 ReportProgressIfChanged(1.0f);
