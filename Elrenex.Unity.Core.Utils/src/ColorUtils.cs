@@ -117,13 +117,12 @@ namespace Elrenex.Unity.Core.Utils
                 float weight = pixel.a;
                 if (weight > MinAlphaThreshold)
                 {
-                    // Weight is the plain alpha despite the name; a half-transparent pixel counts
-                    // half as much as an opaque one.
-                    float squaredWeight = weight;
-                    totalWeight += squaredWeight;
-                    weightedRSum += pixel.r * squaredWeight;
-                    weightedGSum += pixel.g * squaredWeight;
-                    weightedBSum += pixel.b * squaredWeight;
+                    // The weight is the plain alpha; a half-transparent pixel counts half as much
+                    // as an opaque one.
+                    totalWeight += weight;
+                    weightedRSum += pixel.r * weight;
+                    weightedGSum += pixel.g * weight;
+                    weightedBSum += pixel.b * weight;
                 }
             }
 
