@@ -16,7 +16,7 @@ namespace Elrenex.Unity.Core.Utils
             string[] existingNames;
             if (parent != null)
             {
-                // Chek unique name in parent's children.
+                // Check unique name in parent's children.
                 existingNames = Enumerable.Range(0, parent.childCount)
                     .Select(i => parent.GetChild(i).name)
                     .ToArray();
