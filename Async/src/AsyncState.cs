@@ -109,8 +109,7 @@ namespace Async
                     await Task.Delay(delayMs);
                 }
 
-                T result = await config.asyncOperation();
-                State = result;
+                State = await config.asyncOperation();
                 IsReady = true;
             }
             catch (Exception e)
